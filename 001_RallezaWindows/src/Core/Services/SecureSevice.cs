@@ -1,0 +1,149 @@
+using Newtonsoft.Json;
+using Serilog;
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Linq;
+
+namespace Ralleza.Windows.Core.Services
+{
+    /// <summary>
+    /// Service helps save/get passwords securely to the local storage
+    /// </summary>
+    public class SecureSevice
+    {
+        #region Private fields
+
+        /// <summary>
+        /// File name in isolated storage. Different NamePrefix values keep separate login files.
+        /// </summary>
+        private static readonly string _filePath = "ApiData412131" + ConfigurationManager.AppSettings["NamePrefix"];
+
+        #endregion Private fields
+
+        #region Safe store/get
+
+        /// <summary>
+        /// Saves login model to the local storage safely
+        /// </summary>
+        /// <param name="lgn">aboveobject</param>
+        public static void SafeSave(LoginModel lgn)
+        {
+            IoService.CkeckFreeSpace();
+
+            try
+            {
+                // Store scoped to the user, domain and assembly, so other users and other
+                // assemblies cannot open this file.
+                IsolatedStorageFile store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly, null, null);
+
+                // FileMode.Create truncates the file, so saving null leaves it empty and SafeLoad
+                // then returns null.
+                var write = new StreamWriter(new IsolatedStorageFileStream(_filePath, FileMode.Create, store));
+
+                if (lgn != null)
+                    write.WriteLine(JsonConvert.SerializeObject(lgn));
+
+                write.Flush();
+                write.Close();
+                store.Dispose();
+                store.Close();
+            }
+            catch (Exception ex)
+            {
+                Log.Fatal(ex, "unhandled exception");
+            }
+        }
+
+        /// <summary>
+        /// Gets login model from local storage safely
+        /// </summary>
+        /// <returns></returns>
+        public static LoginModel SafeLoad()
+        {
+            var result = new List<string>();
+            try
+            {
+                IsolatedStorageFile store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly, null, null);
+
+                // OpenOrCreate lets the first run read an empty file instead of throwing.
+                using (StreamReader sTreader = new StreamReader(new IsolatedStorageFileStream(_filePath, FileMode.OpenOrCreate, store)))
+                {
+                    while (!sTreader.EndOfStream)
+                        result.Add(sTreader.ReadLine());
+
+                    sTreader.Dispose();
+                    sTreader.Close();
+                }
+                store.Dispose();
+                store.Close();
+
+
+                var line = result.FirstOrDefault();
+
+                // An empty file has no lines and gives null, not an empty model.
+                return line != null ? JsonConvert.DeserializeObject<LoginModel>(line) : null;
+            }
+            catch (Exception ex)
+            {
+                Log.Fatal(ex, "unhandled exception");
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// Delete saved login file
+        /// </summary>
+        public static void Delete()
+        {
+            var retry = 2;
+            while (retry > 0)
+            {
+                try
+                {
+                    IsolatedStorageFile store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly, null, null);
+                    // DeleteFile throws when the file is missing, so that case uses up both
+                    // attempts and logs two warnings.
+                    store.DeleteFile(_filePath);
+                    retry = 0;
+                }
+                catch (Exception ex)
+                {
+                    Log.Warning(ex, "Can't delete isolated storage file");
+                    retry--;
+                }
+            }
+        }
+
+        #endregion Safe store/get
+
+        #region Nested type: LoginModel
+
+        /// <summary>
+        /// Represents a login model
+        /// </summary>
+        public class LoginModel
+        {
+            /// <summary>
+            /// Gets or sets login or email
+            /// </summary>
+            public string Login { get; set; }
+
+            public string TokenV2 { get; set; }
+
+            /// <summary>
+            /// Gets or sets password
+            /// </summary>
+            public string Password { get; set; }
+
+            public bool Remember { get; set; }
+
+            public DateTime? ExpiresDateV2 { get; set; }
+        }
+
+        #endregion Nested type: LoginModel
+    }
+}
