@@ -128,7 +128,7 @@ namespace Ralleza.Windows
             if (e.Reason == SessionSwitchReason.SessionUnlock)
             {
                 Log.Information("Will start date update");
-                Windows.MainWindow.SelfRef.BackGround.DateUpdate();
+                Ralleza.Windows.MainWindow.SelfRef.BackGround.DateUpdate();
             }
         }
 
@@ -138,14 +138,14 @@ namespace Ralleza.Windows
             if (e.Mode == PowerModes.Resume)
             {
                 Log.Information("Will start date update");
-                Windows.MainWindow.SelfRef.BackGround.DateUpdate();
+                Ralleza.Windows.MainWindow.SelfRef.BackGround.DateUpdate();
             }
         }
 
         private void SystemEvents_TimeChanged(object sender, EventArgs e)
         {
             Log.Information("System clock changed. App Time - {AppTime}; PC Time - {PCTime}", Clock.UtcNow, DateTime.UtcNow);
-            Windows.MainWindow.SelfRef.BackGround.DateUpdate();
+            Ralleza.Windows.MainWindow.SelfRef.BackGround.DateUpdate();
         }
 
         /// <summary>
@@ -330,12 +330,12 @@ namespace Ralleza.Windows
                     // When tracking is running, the session is saved, stopped and uploaded before
                     // the restart. The restart then passes the flag that makes the new copy resume
                     // tracking.
-                    if (Windows.MainWindow.SelfRef != null && Windows.MainWindow.SelfRef.BackGround != null && Windows.MainWindow.SelfRef.BackGround.IsStarted)
+                    if (Ralleza.Windows.MainWindow.SelfRef != null && Ralleza.Windows.MainWindow.SelfRef.BackGround != null && Ralleza.Windows.MainWindow.SelfRef.BackGround.IsStarted)
                     {
-                        Windows.MainWindow.SelfRef.BackGround.Save(null, null, true);
-                        Windows.MainWindow.SelfRef.BackGround.Stop();
-                        Windows.MainWindow.SelfRef.StartLoadingAnimation();
-                        await Windows.MainWindow.SelfRef.BackGround.UploadTask();
+                        Ralleza.Windows.MainWindow.SelfRef.BackGround.Save(null, null, true);
+                        Ralleza.Windows.MainWindow.SelfRef.BackGround.Stop();
+                        Ralleza.Windows.MainWindow.SelfRef.StartLoadingAnimation();
+                        await Ralleza.Windows.MainWindow.SelfRef.BackGround.UploadTask();
                         UpdateManager.RestartApp(null, "/restart-start-tracking");
                     }
                     else

@@ -5,7 +5,7 @@ using System.Windows;
 using Serilog;
 
 using Ralleza.Windows.Core;
-using Ralleza.Windows.Core.Extentions;
+using Ralleza.Windows.Core.Extensions;
 using Ralleza.Windows.Core.Services;
 using Ralleza.Windows.ViewModels;
 using Ralleza.Windows.Models;

@@ -23,10 +23,10 @@ namespace Ralleza.Windows.ApiModels
         /// <summary>
         /// Does not set Succeded, so these results read as failed.
         /// </summary>
-        public static ApiResultWithValidation WithErrors(IReadOnlyCollection<ValidationError> errors) =>
+        public static ApiResultWithValidation WithErrors(IReadOnlyCollection<ValidationError> errors = null) =>
             new ApiResultWithValidation
             {
-                Errors = errors
+                Errors = errors ?? new List<ValidationError>()
             };
     }
 

@@ -16,9 +16,11 @@ namespace Ralleza.Windows.Logging
         /// <param name="configuration"></param>
         /// <returns></returns>
         public static Serilog.LoggerConfiguration WithUniqueExceptionsByTimespan(
-        this Serilog.LoggerConfiguration configuration
+        this Serilog.LoggerConfiguration configuration,
+        TimeSpan snoozeFor
         )
         {
+            _snoozeLogFor = snoozeFor;
             return configuration.Filter.ByIncludingOnly(FilterLogByExceptionMessage);
         }
 
@@ -29,8 +31,10 @@ namespace Ralleza.Windows.Logging
         /// <param name="configuration"></param>
         /// <returns></returns>
         public static Serilog.LoggerConfiguration WithUniqueWarningsByTimespan(
-        this Serilog.LoggerConfiguration configuration)
+        this Serilog.LoggerConfiguration configuration,
+        TimeSpan snoozeFor)
         {
+            _snoozeLogFor = snoozeFor;
             return configuration.Filter.ByIncludingOnly(FilterLogByWarningMessageTemplate);
         }
 
@@ -94,7 +98,8 @@ namespace Ralleza.Windows.Logging
 
         /// <summary>
         /// The expiry is absolute from the first logged event; later repeats do not extend it.
+        /// The filters set it from their snoozeFor argument.
         /// </summary>
-        private static readonly TimeSpan _snoozeLogFor = TimeSpan.FromMinutes(30);
+        private static TimeSpan _snoozeLogFor = TimeSpan.FromMinutes(30);
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Ralleza.Windows.ApiModels;
 using Ralleza.Windows.Enums;
+using Ralleza.Windows.Models;
 using Ralleza.Windows.Resourses.locales;
 
 namespace Ralleza.Windows.ViewModels

@@ -1,5 +1,4 @@
 using Ralleza.Windows.ApiModels;
-using Ralleza.Windows.Core.Common;
 using Ralleza.Windows.Properties;
 using Ralleza.Windows.Resourses.locales;
 using System;
