@@ -24,7 +24,7 @@ namespace Ralleza.Windows
             // by the version.
             label3.Content = string.Format("Garroza{0} ver. {1}", ConfigurationManager.AppSettings["NamePrefix"], DeploymentService.GetPublishedVersion());
             // The year comes from the local clock at the moment the window opens.
-            label4.Content = string.Format(Locale.About_Copyright, DateTime.Now.Year.ToString());
+            label4.Content = string.Format(Locale.About_Copyright, DateTime.Now.Year.ToString(), DeploymentService.GetPublishedVersion());
         }
 
         private void BtnClose_OnClick(object sender, RoutedEventArgs e)
