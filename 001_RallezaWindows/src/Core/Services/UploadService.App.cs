@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+
+namespace Ralleza.Windows.Core.Services
+{
+    /// <summary>
+    /// The members of UploadService that read App; this file joins the build together with App.
+    /// </summary>
+    public static partial class UploadService
+    {
+        public static Task SendNotes() => SendNotes(App.WebService);
+    }
+}
