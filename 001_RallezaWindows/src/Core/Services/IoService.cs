@@ -81,6 +81,8 @@ namespace Ralleza.Windows.Core.Services
         {
             try
             {
+                // First, so that the folder exists for Settings.json even when the check is skipped.
+                var path = GetApplicationPath();
                 DateTime? lastCheck = null;
                 ReadLastCheckFreeSpace(ref lastCheck);
                 var utcNow = DateTime.UtcNow;
@@ -89,7 +91,7 @@ namespace Ralleza.Windows.Core.Services
 
                 WriteLastCheckFreeSpace(utcNow);
 
-                var drive = new DriveInfo(Path.GetPathRoot(GetApplicationPath()));
+                var drive = new DriveInfo(Path.GetPathRoot(path));
                 if (drive.AvailableFreeSpace >= MinFreeSpace)
                     return;
 

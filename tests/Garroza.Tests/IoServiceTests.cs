@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using Ralleza.Data.Events.Desktop;
+using Ralleza.Windows.ApiModels;
+using Ralleza.Windows.Core.Services;
+using Ralleza.Windows.Enums;
+using Ralleza.Windows.Models;
+using Xunit;
+
+namespace Garroza.Tests
+{
+    /// <summary>
+    /// Tests of the application folder's files. They share the folder, so they run in one
+    /// collection; a folder that was there before is moved aside and put back afterwards.
+    /// </summary>
+    [Collection("StubServer")]
+    public class IoServiceTests : IDisposable
+    {
+        private readonly string _appPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Garroza" + ConfigurationManager.AppSettings["NamePrefix"]);
+        private readonly string _aside;
+        private readonly SecureSevice.LoginModel _savedLogin = SecureSevice.SafeLoad();
+
+        public IoServiceTests()
+        {
+            _aside = _appPath + ".tests-aside";
+            if (Directory.Exists(_appPath) && !Directory.Exists(_aside))
+                Directory.Move(_appPath, _aside);
+            ProjectService.Delete();
+        }
+
+        public void Dispose()
+        {
+            ProjectService.Delete();
+            if (Directory.Exists(_appPath))
+                Directory.Delete(_appPath, true);
+            if (Directory.Exists(_aside))
+                Directory.Move(_aside, _appPath);
+            SecureSevice.SafeSave(_savedLogin);
+        }
+
+        [Fact]
+        public void ClearData_when_another_user_signs_in_wipes_the_previous_users_data_but_keeps_settings()
+        {
+            IoService.CreateDir();
+            SettingsService.Save(new SettingsInfoModel { UserEmail = "first@example.com" });
+            IoService.SavePeriod(new PeriodV2 { Id = Guid.NewGuid(), DateStart = DateTime.UtcNow });
+            IoService.SaveScreenshot(new byte[] { 1, 2, 3 }, DateTime.UtcNow);
+            IoService.AddNote(new NoteClientModel { InternalId = Guid.NewGuid(), Type = NoteType.New, Message = "Write docs" });
+            IoService.SaveAvatar(new byte[] { 4 });
+            IoService.SaveUnreadNotifications(new List<RallezaRegularNotificationApiModel> { new RallezaRegularNotificationApiModel { Id = "n1" } });
+            ProjectService.Save(new ProjectsInfoModel { Projects = new List<ProjectDailyItem> { new ProjectDailyItem { Id = Guid.NewGuid(), Notes = new List<NoteClientModel>() } } });
+
+            IoService.ClearData();
+
+            Assert.Empty(IoService.LoadPeriods());
+            Assert.Empty(Directory.GetFiles(Path.Combine(_appPath, "Screenshots")));
+            Assert.Null(IoService.GetLastScreenshotFileName());
+            Assert.Empty(IoService.LoadNotes());
+            Assert.Null(IoService.GetAvatarPathOrDefault());
+            Assert.Empty(IoService.LoadUnreadNotifications());
+            Assert.Null(ProjectService.Get());
+            Assert.Equal("first@example.com", SettingsService.Get().UserEmail);
+        }
+
+        [Fact]
+        public void Offline_stores_keep_periods_oldest_first_and_move_uploaded_files_to_backups()
+        {
+            var later = new PeriodV2 { Id = Guid.NewGuid(), DateStart = new DateTime(2026, 3, 2, 10, 0, 0) };
+            var earlier = new PeriodV2 { Id = later.Id, DateStart = new DateTime(2026, 3, 2, 9, 50, 0) };
+            IoService.SavePeriod(later);
+            IoService.SavePeriod(earlier);
+            var utc = new DateTime(2026, 3, 2, 9, 55, 0, DateTimeKind.Utc);
+            var screenshot = IoService.SaveScreenshot(new byte[] { 1 }, utc);
+
+            Assert.Equal(new[] { earlier.ChunkId, later.ChunkId }, IoService.LoadPeriods().Select(x => x.ChunkId));
+            Assert.Equal($"scr_{utc.ToFileTimeUtc()}.jpg", Path.GetFileName(screenshot));
+            Assert.Equal(Path.GetFileName(screenshot), Path.GetFileName(IoService.GetLastScreenshotFileName()));
+
+            IoService.DeletePeriod(earlier);
+            IoService.DeleteScreenshot(screenshot);
+
+            Assert.Equal(new[] { later.ChunkId }, IoService.LoadPeriods().Select(x => x.ChunkId));
+            Assert.False(File.Exists(screenshot));
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(_appPath, "Backups")).Length);
+            IoService.DeleteBackupsOlderThan(DateTime.Now.AddDays(1));
+            Assert.Empty(Directory.GetFiles(Path.Combine(_appPath, "Backups")));
+        }
+
+        [Fact]
+        public void SettingsService_saves_and_loads_Settings_json_in_the_application_folder()
+        {
+            Assert.Equal(SettingsService.Default.ScreenshotCount, SettingsService.Get().ScreenshotCount);
+
+            SettingsService.Save(new SettingsInfoModel { UserEmail = "user@example.com", ScreenshotCount = 6, IdleTimePermition = IdleTimePermitionType.After10minutes });
+
+            var loaded = SettingsService.Get();
+            Assert.Equal("user@example.com", loaded.UserEmail);
+            Assert.Equal(6, loaded.ScreenshotCount);
+            Assert.Equal(IdleTimePermitionType.After10minutes, loaded.IdleTimePermition);
+            Assert.Contains("\"After10minutes\"", File.ReadAllText(Path.Combine(IoService.GetApplicationPath(), "Settings.json")));
+        }
+
+        [Fact]
+        public void SecureSevice_saves_and_loads_the_login()
+        {
+            SecureSevice.SafeSave(new SecureSevice.LoginModel { Login = "user@example.com", TokenV2 = "token", Remember = true });
+
+            var loaded = SecureSevice.SafeLoad();
+            Assert.Equal("user@example.com", loaded.Login);
+            Assert.Equal("token", loaded.TokenV2);
+            Assert.True(loaded.Remember);
+
+            SecureSevice.SafeSave(null);
+            Assert.Null(SecureSevice.SafeLoad());
+        }
+
+        [Fact]
+        public void An_event_is_dropped_while_TrackDesktopEvents_is_off_and_queued_while_on()
+        {
+            var events = EventService.Instance;
+            SettingsService.Save(new SettingsInfoModel { TrackDesktopEvents = false });
+            Assert.Null(events.QueueEvent("app-on", new ApplicationLaunched { Version = "win_s_1.0.0" }, DateTime.UtcNow));
+            Assert.Empty(events.LoadEvents());
+
+            SettingsService.Save(new SettingsInfoModel { TrackDesktopEvents = true });
+            var projectId = Guid.NewGuid();
+            events.QueueEvent("task-added", new TaskAdded { ProjectId = projectId, Message = "Write docs" }, new DateTime(2026, 3, 2, 9, 0, 0, DateTimeKind.Utc));
+
+            var queued = Assert.Single(events.LoadEvents());
+            Assert.Equal("task-added", queued.Type);
+            Assert.Equal(new DateTime(2026, 3, 2, 9, 0, 0), queued.Date);
+            Assert.Contains(projectId.ToString(), queued.Json);
+        }
+    }
+}
