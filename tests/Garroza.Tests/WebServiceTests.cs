@@ -1,0 +1,141 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Ralleza.Windows.ApiModels;
+using Ralleza.Windows.Core.Services;
+using Xunit;
+
+namespace Garroza.Tests
+{
+    /// <summary>
+    /// WebService against the stand-in server. Its seed user's zone is UTC, so "today" is the UTC date.
+    /// </summary>
+    [Collection("StubServer")]
+    public class WebServiceTests
+    {
+        private static readonly Guid WebsiteProject = Guid.Parse("5020ea7e-4239-4a09-9441-f4112348415b");
+        private static readonly Guid InternalProject = Guid.Parse("f20b155a-d63b-47df-bcab-69ad37860e21");
+        private readonly StubServerFixture _server;
+
+        public WebServiceTests(StubServerFixture server)
+        {
+            _server = server;
+            _server.Reset();
+        }
+
+        [Fact]
+        public async Task Sign_in_gives_a_token_and_each_refusal_its_code()
+        {
+            var ok = await WebService.GetToken("user@example.com", "Passw0rd!", _server.IdentityPath);
+            Assert.Equal(TokenResultCode.Success, ok.Item1);
+            Assert.True(ok.Item2.ExpiresIn > 0);
+            var user = await new WebService(ok.Item2.AccessToken, _server.ApiPath).GetUserInfo();
+            Assert.Equal("user@example.com", user.UserName);
+            Assert.Null(await new WebService("not-a-token", _server.ApiPath).GetUserInfo());
+
+            Assert.Equal(TokenResultCode.IncorrectPassword, (await WebService.GetToken("user@example.com", "wrong", _server.IdentityPath)).Item1);
+            var refusals = new Dictionary<string, TokenResultCode>
+            {
+                ["deleted@example.com"] = TokenResultCode.UserIsDeleted,
+                ["nocompany@example.com"] = TokenResultCode.UserIsNotMemberOfAnyCompany,
+                ["cantrack@example.com"] = TokenResultCode.UserCantTrackTime,
+                ["onhold@example.com"] = TokenResultCode.CompanyHold
+            };
+            foreach (var refusal in refusals)
+            {
+                var result = await WebService.GetToken(refusal.Key, "Passw0rd!", _server.IdentityPath);
+                Assert.Equal(refusal.Value, result.Item1);
+                Assert.Null(result.Item2);
+            }
+        }
+
+        [Fact]
+        public async Task Projects_and_weekly_periods_come_from_the_seed()
+        {
+            var ws = await _server.SignIn();
+
+            var projects = await ws.GetProjects();
+            var website = projects.Single(p => p.Id == WebsiteProject);
+            Assert.Equal(2700, website.Duration);
+            Assert.Contains(website.Notes, n => n.Id == 1 && n.Message == "Landing page layout" && n.Type == NoteType.Existing);
+
+            var week = await ws.GetWeeklyPeriods();
+            Assert.Equal("UTC", week.Timezone);
+            Assert.Equal(7, week.DailyItems.Count);
+            var today = week.DailyItems.Single(d => d.IsCurrentDay);
+            Assert.Equal(DateTime.UtcNow.Date, today.DateUtc);
+            var period = today.Periods.Single(p => p.ProjectId == WebsiteProject);
+            Assert.Equal(2700, period.Duration);
+            Assert.Equal(website.Notes.Single(n => n.Id == 1).InternalId.ToString(), period.NoteId);
+        }
+
+        [Fact]
+        public async Task Manual_time_is_stored_as_a_period_and_an_invalid_one_refused()
+        {
+            var ws = await _server.SignIn();
+            var end = DateTime.UtcNow.AddMinutes(-1);
+            var start = end.AddMinutes(-30).Date == end.Date ? end.AddMinutes(-30) : end.Date;
+            var request = new AddManualTimeApiRequest
+            {
+                Date = end.ToString("yyyy-MM-dd"),
+                StartTime = $"{start.Hour}:{start.Minute}",
+                EndTime = $"{end.Hour}:{end.Minute}",
+                ProjectId = InternalProject,
+                NoteId = 3
+            };
+
+            var result = await ws.AddManualTime(request);
+
+            Assert.True(result.Succeded);
+            var day = (await ws.GetWeeklyPeriods()).DailyItems.Single(d => d.DateUtc == end.Date);
+            var minutes = (end.Hour * 60 + end.Minute) - (start.Hour * 60 + start.Minute);
+            Assert.Contains(day.Periods, p => p.ProjectId == InternalProject && p.Duration == minutes * 60);
+
+            request.Date = DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd");
+            request.StartTime = "10:0";
+            request.EndTime = "9:30";
+            var refused = await ws.AddManualTime(request);
+            Assert.False(refused.Succeded);
+            Assert.Equal("Start time should be before end time.", refused.Errors.Single().ErrorMessage);
+        }
+
+        [Fact]
+        public async Task Reports_and_week_are_computed_from_uploaded_chunks()
+        {
+            var ws = await _server.SignIn();
+            var today = DateTime.UtcNow.Date;
+            var periodId = Guid.NewGuid();
+            var worked = new PeriodV2
+            {
+                Id = periodId, ProjectId = InternalProject, DateStart = today.AddHours(1), DateEnd = today.AddHours(1).AddMinutes(10), Duration = 600,
+                Activitys = { new Activity { Date = today.AddHours(1), Data = "1100" } }
+            };
+            var idle = new PeriodV2
+            {
+                Id = periodId, ProjectId = InternalProject, DateStart = today.AddHours(1).AddMinutes(10), DateEnd = today.AddHours(1).AddMinutes(15), Duration = 300,
+                IsIdle = true, Activitys = { new Activity { Date = today.AddHours(1).AddMinutes(10), Data = "00" } }
+            };
+            Assert.True(await ws.SendPeriods(new List<PeriodV2> { worked, idle }));
+            Assert.True(await ws.SendPeriods(new List<PeriodV2> { worked })); // resent: stored once
+
+            var todays = (await ws.GetWeeklyPeriods()).DailyItems.Single(d => d.IsCurrentDay);
+            Assert.Equal(900, todays.Periods.Single(p => p.Id == periodId).Duration);
+
+            var summary = await ws.SummaryReport(today, today, new List<Guid> { InternalProject }, new List<string> { "activity", "idleTime" }, CancellationToken.None);
+            Assert.True(summary.ShowSummaryActivity && summary.ShowSummaryDowntime);
+            var row = summary.ReportData.Single();
+            Assert.Equal(TimeSpan.FromSeconds(900), row.Data.Single().TimeThisDay);
+            Assert.Equal(TimeSpan.FromSeconds(300), row.Data.Single().DowntimeThisDay);
+            Assert.Equal(33, row.Data.Single().ActivityFlags);
+            Assert.Equal(0.25, row.Total);
+
+            var idleMonth = await ws.MonthlyProReport(today.Month, today.Year, new List<Guid> { InternalProject }, "idle-time", CancellationToken.None);
+            Assert.Equal(TimeSpan.FromSeconds(300), idleMonth.Data.Single().Time);
+            var workedMonth = await ws.MonthlyProReport(today.Month, today.Year, new List<Guid>(), "worked-time", CancellationToken.None);
+            var seedSeconds = 2700 + (today.AddDays(-1).Month == today.Month ? 3600 : 0);
+            Assert.Equal(TimeSpan.FromSeconds(900 + seedSeconds), workedMonth.Data.Single().Time);
+        }
+    }
+}
