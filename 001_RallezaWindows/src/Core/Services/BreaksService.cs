@@ -130,7 +130,7 @@ namespace Ralleza.Windows.Core.Services
             }
         }
 
-        private static List<BreakPeriod> LoadBreaks()
+        internal static List<BreakPeriod> LoadBreaks()
         {
             return IoService.ReadJson<List<BreakPeriod>>(QueuePath) ?? new List<BreakPeriod>();
         }

@@ -398,7 +398,15 @@ namespace Ralleza.Windows.Core.Services
         private static string GetFolder(string name)
         {
             var path = Path.Combine(GetApplicationPath(), name);
-            Directory.CreateDirectory(path);
+            try
+            {
+                Directory.CreateDirectory(path);
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex, "Can't create the folder {Path}", path);
+            }
+
             return path;
         }
 
