@@ -28,7 +28,7 @@ namespace Garroza.Tests
         {
             var assembly = typeof(ThemeFactoryJSON).Assembly;
             JObject json;
-            using (var stream = assembly.GetManifestResourceStream(ApplicationViewModel.GetThemeResourcePath(themeName)))
+            using (var stream = assembly.GetManifestResourceStream("Ralleza.Windows.ViewModels.ColorThemes.Themes." + themeName + ".json"))
             using (var reader = new StreamReader(stream))
             {
                 json = JObject.Parse(reader.ReadToEnd());
