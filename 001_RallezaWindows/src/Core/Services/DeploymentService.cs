@@ -58,9 +58,11 @@ namespace Ralleza.Windows.Core.Services
                 using var manager = new UpdateManager(repository, null, rootDirectory);
                 var updateInfo = await manager.CheckForUpdate().ConfigureAwait(false);
                 var isNewer = IsNewer(updateInfo);
-
-                Log.Information("Update check in {Repository}: newest {Newest}, running {Current}, update available {IsNewer}",
-                    repository, updateInfo.FutureReleaseEntry?.Version, GetPublishedVersion(), isNewer);
+                if (isNewer)
+                {
+                    Log.Information("Update {Newest} found in {Repository}; running {Current}",
+                        updateInfo.FutureReleaseEntry.Version, repository, GetPublishedVersion());
+                }
 
                 return isNewer;
             }
