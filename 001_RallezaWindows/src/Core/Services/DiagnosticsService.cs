@@ -14,17 +14,8 @@ namespace Ralleza.Windows.Core.Services
     /// Packs the log files and the Windows error events into one zip, uploads it and posts the
     /// support request that points at the uploaded file.
     /// </summary>
-    internal static class DiagnosticsService
+    internal static partial class DiagnosticsService
     {
-        /// <summary>
-        /// Sends with the signed-in WebService, the log folder and the Application event log.
-        /// </summary>
-        public static Task<bool> SendDiagnostics(string subject, string description)
-        {
-            return SendDiagnostics(App.WebService, subject, description,
-                Path.GetDirectoryName(IoService.GetLogsPath()), WinEventViewer.GetDiagnosticsEvents());
-        }
-
         /// <summary>
         /// Files whose names start with "log" in logsFolder go into the zip as they are, the events
         /// as events.json. False when the upload or the request fails; the zip is always deleted.
