@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Ralleza.Data.Events.Desktop;
 using Ralleza.Windows.ApiModels;
 using Ralleza.Windows.Core.Services;
@@ -22,9 +23,12 @@ namespace Garroza.Tests
         private readonly string _appPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Garroza" + ConfigurationManager.AppSettings["NamePrefix"]);
         private readonly string _aside;
         private readonly SecureSevice.LoginModel _savedLogin = SecureSevice.SafeLoad();
+        private readonly StubServerFixture _server;
 
-        public IoServiceTests()
+        public IoServiceTests(StubServerFixture server)
         {
+            _server = server;
+            _server.Reset();
             _aside = _appPath + ".tests-aside";
             if (Directory.Exists(_appPath) && !Directory.Exists(_aside))
                 Directory.Move(_appPath, _aside);
@@ -118,7 +122,33 @@ namespace Garroza.Tests
         }
 
         [Fact]
-        public void An_event_is_dropped_while_TrackDesktopEvents_is_off_and_queued_while_on()
+        public async Task The_task_queue_is_sent_and_emptied_and_the_server_ids_land_in_the_project_cache()
+        {
+            var ws = await _server.SignIn();
+            var projects = new ProjectsInfoModel { Projects = await ws.GetProjects() };
+            var project = projects.Projects.First(x => x.Notes.Any(n => n.IsDefault != true));
+            var deleted = project.Notes.First(x => x.IsDefault != true);
+            var added = new NoteClientModel { Id = 0, InternalId = Guid.NewGuid(), ProjectId = project.Id, Type = NoteType.New, Message = "Write docs", DateTime = DateTime.UtcNow };
+            // As the main window adds and deletes a task: the cache first, then the queue.
+            project.Notes.Add(added);
+            deleted.Type = NoteType.Deleted;
+            ProjectService.Save(projects);
+            IoService.AddNote(added);
+            IoService.AddNote(deleted);
+
+            await UploadService.SendNotes(ws);
+
+            Assert.Empty(IoService.LoadNotes());
+            var onServer = (await ws.GetProjects()).SelectMany(x => x.Notes).ToList();
+            var serverId = onServer.Single(x => x.InternalId == added.InternalId).Id;
+            Assert.NotEqual(0, serverId);
+            Assert.DoesNotContain(onServer, x => x.InternalId == deleted.InternalId);
+            var cached = IoService.ReadJson<ProjectsInfoModel>(Path.Combine(_appPath, "ProjectInfo.json"));
+            Assert.Equal(serverId, cached.Projects.SelectMany(x => x.Notes).Single(x => x.InternalId == added.InternalId).Id);
+        }
+
+        [Fact]
+        public async Task An_event_is_dropped_while_TrackDesktopEvents_is_off_and_sent_while_on()
         {
             var events = EventService.Instance;
             SettingsService.Save(new SettingsInfoModel { TrackDesktopEvents = false });
@@ -133,6 +163,36 @@ namespace Garroza.Tests
             Assert.Equal("task-added", queued.Type);
             Assert.Equal(new DateTime(2026, 3, 2, 9, 0, 0), queued.Date);
             Assert.Contains(projectId.ToString(), queued.Json);
+
+            await events.SendEvents(await _server.SignIn());
+            Assert.Empty(events.LoadEvents());
+        }
+
+        [Fact]
+        public async Task A_finished_break_comes_off_its_allowance_and_leaves_the_queue_once_sent()
+        {
+            var ws = await _server.SignIn();
+            var allowance = (await ws.GetUserBreaks(default)).Breaks.First();
+            allowance.UsedDuration = 0;
+            allowance.RemainingDurationSeconds = 900;
+            allowance.RemainingCount = 2;
+            BreaksService.SaveSettings(new List<UserBreakApiModel> { allowance });
+            var start = new DateTime(2026, 3, 2, 12, 0, 0, DateTimeKind.Utc);
+
+            var running = BreaksService.StartBreak(allowance, start, "win_test", null);
+            Assert.Same(running, BreaksService.CurrentBreak);
+            var done = BreaksService.StopBreak(start.AddMinutes(10));
+
+            Assert.Null(BreaksService.CurrentBreak);
+            Assert.Equal(600, done.Duration);
+            var saved = BreaksService.GetSettings().Single();
+            Assert.Equal(600, saved.UsedDuration);
+            Assert.Equal(300, saved.RemainingDurationSeconds);
+            Assert.Equal(1, saved.RemainingCount);
+            Assert.Equal(done.Id, Assert.Single(BreaksService.LoadBreaks()).Id);
+
+            await BreaksService.SendBreaks(ws);
+            Assert.Empty(BreaksService.LoadBreaks());
         }
     }
 }
