@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Threading.Tasks;
 using Ralleza.Windows.ApiModels;
 using Serilog;
@@ -14,18 +13,21 @@ namespace Ralleza.Windows.Core.Services
         /// </summary>
         public static void SendLoginAlert(string login, string error)
         {
+            Task.Run(() => Send(login, error));
+        }
+
+        private static async Task Send(string login, string error)
+        {
             try
             {
-                var alert = new DesktopAppAlertObject("Login failed", AppVersion(), new { Login = login, Error = error });
-                Task.Run(() => WebService.SendAlert(alert));
+                var version = DeploymentService.GetPublishedVersion()?.ToString();
+                var alert = new DesktopAppAlertObject("Login failed", version, new { Login = login, Error = error });
+                await WebService.SendAlert(alert).ConfigureAwait(false);
             }
             catch (Exception e)
             {
                 Log.Error(e, "SendLoginAlert failed");
             }
         }
-
-        // DeploymentService.GetPublishedVersion() isn't in the build yet; the assembly version stands in.
-        private static string AppVersion() => Assembly.GetExecutingAssembly().GetName().Version.ToString();
     }
 }
