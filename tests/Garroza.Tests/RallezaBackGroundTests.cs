@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Ralleza.Windows.ApiModels;
+using Ralleza.Windows.Core;
+using Ralleza.Windows.Core.Services;
+using Ralleza.Windows.Enums;
+using Ralleza.Windows.Models;
+using Xunit;
+
+namespace Garroza.Tests
+{
+    [Collection("StubServer")]
+    public class RallezaBackGroundTests : IDisposable
+    {
+        private readonly StubServerFixture _server;
+        private readonly FakeWindow _window = new FakeWindow();
+        private readonly List<Guid> _periodIds = new List<Guid>();
+        private DateTime _now = DateTime.UtcNow.AddMinutes(-30);
+        private WebService _webService;
+
+        public RallezaBackGroundTests(StubServerFixture server)
+        {
+            _server = server;
+            _server.Reset();
+        }
+
+        public void Dispose()
+        {
+            foreach (var chunk in IoService.LoadPeriods().Where(x => _periodIds.Contains(x.Id)))
+            {
+                IoService.DeletePeriod(chunk);
+            }
+        }
+
+        [Fact]
+        public async Task Start_save_and_stop_leave_one_chunk_that_the_upload_sends_under_the_period_id()
+        {
+            _webService = await _server.SignIn();
+            var project = (await _webService.GetProjects()).First();
+            var noteId = project.Notes.First().InternalId;
+            var engine = NewEngine();
+
+            engine.Start(project.Id, noteId);
+            var periodId = Started(engine);
+            _now = _now.AddMinutes(12);
+            engine.Save(onStopSave: true);
+            engine.Stop();
+            await engine.TaskFactoryWait();
+
+            Assert.False(engine.IsStarted);
+            Assert.Null(engine.CurrentPeriodId);
+            Assert.Equal(new[] { true, false }, _window.IsRun);
+            Assert.Equal((project.Id, noteId, 720d), _window.Closed.Single());
+            var chunk = Stored(periodId).Single();
+            Assert.Equal(project.Id, chunk.ProjectId);
+            Assert.Equal(noteId, chunk.Note.InternalId);
+            Assert.Equal(720, chunk.Duration);
+            Assert.Equal("win_test", chunk.SessionId);
+            Assert.False(chunk.IsIdle);
+
+            await engine.UploadTask();
+
+            Assert.Empty(Stored(periodId));
+            Assert.NotNull(_window.LastSync);
+            var weekly = await _webService.GetWeeklyPeriods();
+            var period = weekly.DailyItems.SelectMany(x => x.Periods).Single(x => x.Id == periodId);
+            Assert.Equal(720, period.Duration);
+            Assert.Equal(noteId.ToString(), period.NoteId);
+        }
+
+        [Fact]
+        public async Task While_the_server_is_down_the_chunk_stays_and_goes_with_the_next_upload()
+        {
+            var online = await _server.SignIn();
+            var project = (await online.GetProjects()).First();
+            _webService = new WebService("token", "http://127.0.0.1:9/api/");
+            var engine = NewEngine();
+            engine.Start(project.Id, project.Notes.First().InternalId);
+            var periodId = Started(engine);
+            _now = _now.AddMinutes(5);
+            engine.Stop();
+
+            await engine.UploadTask();
+
+            Assert.Single(Stored(periodId));
+            Assert.Equal(ConnectionStatus.Offline, _window.ConnectionStatus);
+
+            _webService = online;
+            await engine.UploadTask();
+
+            Assert.Empty(Stored(periodId));
+            Assert.Equal(new[] { ConnectionStatus.Offline, ConnectionStatus.Online }, _window.Notified);
+            Assert.Contains((await online.GetWeeklyPeriods()).DailyItems.SelectMany(x => x.Periods), x => x.Id == periodId);
+        }
+
+        [Fact]
+        public async Task StartNext_closes_one_period_and_opens_another()
+        {
+            var projectId = Guid.NewGuid();
+            var firstNote = Guid.NewGuid();
+            var secondNote = Guid.NewGuid();
+            var engine = NewEngine();
+            engine.Start(projectId, firstNote);
+            var firstId = Started(engine);
+            _now = _now.AddMinutes(3);
+
+            await engine.StartNext(projectId, secondNote);
+
+            var secondId = Started(engine);
+            Assert.NotEqual(firstId, secondId);
+            Assert.True(engine.IsStarted);
+            Assert.Equal(1, _window.ClockRestarts);
+            Assert.Equal((projectId, firstNote, 180d), _window.Closed.Single());
+            var first = Stored(firstId).Single();
+            Assert.Equal(firstNote, first.Note.InternalId);
+            Assert.Equal(180, first.Duration);
+
+            _now = _now.AddMinutes(2);
+            engine.Stop();
+            await engine.TaskFactoryWait();
+
+            var second = Stored(secondId).Single();
+            Assert.Equal(secondNote, second.Note.InternalId);
+            Assert.Equal(120, second.Duration);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public async Task Stopping_at_a_downtime_start_ends_the_period_there_and_drops_or_keeps_the_idle_span(bool needRemoval)
+        {
+            var engine = NewEngine();
+            engine.Start(Guid.NewGuid(), Guid.NewGuid());
+            var periodId = Started(engine);
+            var downtimeStart = _now.AddMinutes(4);
+            _now = _now.AddMinutes(9);
+
+            // The idle dialog's Continue: LastActiveTime is now, then Save, Stop and Upload.
+            engine.LastActiveTime = _now;
+            engine.Save(downtimeStart, needRemoval, upload: true);
+            engine.Stop(false, downtimeStart, needRemoval);
+            await engine.TaskFactoryWait();
+
+            var chunks = Stored(periodId).OrderBy(x => x.DateStart).ToList();
+            Assert.Equal(240, chunks[0].Duration);
+            Assert.Equal(downtimeStart, chunks[0].DateEnd);
+            Assert.False(chunks[0].IsIdle);
+            if (needRemoval)
+            {
+                Assert.Single(chunks);
+                Assert.Equal(240, _window.Closed.Single().Item3);
+            }
+            else
+            {
+                Assert.Equal(2, chunks.Count);
+                Assert.True(chunks[1].IsIdle);
+                Assert.Equal(downtimeStart, chunks[1].DateStart);
+                Assert.Equal(300, chunks[1].Duration);
+                Assert.Equal(540, _window.Closed.Single().Item3);
+            }
+        }
+
+        private RallezaBackGround NewEngine()
+        {
+            return new RallezaBackGround(new SettingsInfoModel(), () => _now, () => _webService, "win_test", _window, false);
+        }
+
+        private Guid Started(RallezaBackGround engine)
+        {
+            var periodId = engine.CurrentPeriodId.Value;
+            _periodIds.Add(periodId);
+            return periodId;
+        }
+
+        private static List<PeriodV2> Stored(Guid periodId)
+        {
+            return IoService.LoadPeriods().Where(x => x.Id == periodId).ToList();
+        }
+
+        private class FakeWindow : IRallezaBackGroundWindow
+        {
+            public readonly List<bool> IsRun = new List<bool>();
+            public readonly List<(Guid, Guid, double)> Closed = new List<(Guid, Guid, double)>();
+            public readonly List<ConnectionStatus> Notified = new List<ConnectionStatus>();
+            public int ClockRestarts;
+            public DateTime? LastSync;
+
+            public ConnectionStatus ConnectionStatus { get; set; }
+
+            public void SetIsRun(bool isRun) => IsRun.Add(isRun);
+
+            public void PeriodClosed(Guid projectId, Guid noteInternalId, double seconds) => Closed.Add((projectId, noteInternalId, seconds));
+
+            public void RestartWindowClock() => ClockRestarts++;
+
+            public void SettingsUpdated(SettingsInfoModel settings)
+            {
+            }
+
+            public void ConnectionNotify(ConnectionStatus status) => Notified.Add(status);
+
+            public void Synced(DateTime utcNow) => LastSync = utcNow;
+
+            public void SetServerDate(DateTime serverUtcNow)
+            {
+            }
+        }
+    }
+}
