@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Ralleza.Windows.ApiModels;
@@ -17,6 +18,7 @@ namespace Garroza.Tests
         private readonly StubServerFixture _server;
         private readonly FakeWindow _window = new FakeWindow();
         private readonly List<Guid> _periodIds = new List<Guid>();
+        private readonly HashSet<Guid> _chunkIds = new HashSet<Guid>();
         private DateTime _now = DateTime.UtcNow.AddMinutes(-30);
         private WebService _webService;
 
@@ -28,9 +30,14 @@ namespace Garroza.Tests
 
         public void Dispose()
         {
-            foreach (var chunk in IoService.LoadPeriods().Where(x => _periodIds.Contains(x.Id)))
+            foreach (var chunk in Stored(_periodIds.ToArray()))
             {
                 IoService.DeletePeriod(chunk);
+            }
+
+            foreach (var chunkId in _chunkIds)
+            {
+                File.Delete(Path.Combine(IoService.GetApplicationPath(), "Backups", chunkId + ".json"));
             }
         }
 
@@ -174,9 +181,14 @@ namespace Garroza.Tests
             return periodId;
         }
 
-        private static List<PeriodV2> Stored(Guid periodId)
+        /// <summary>
+        /// The stored chunks of these periods (other tests may store theirs at the same time).
+        /// </summary>
+        private List<PeriodV2> Stored(params Guid[] periodIds)
         {
-            return IoService.LoadPeriods().Where(x => x.Id == periodId).ToList();
+            var chunks = IoService.LoadPeriods().Where(x => periodIds.Contains(x.Id)).ToList();
+            _chunkIds.UnionWith(chunks.Select(x => x.ChunkId));
+            return chunks;
         }
 
         private class FakeWindow : IRallezaBackGroundWindow

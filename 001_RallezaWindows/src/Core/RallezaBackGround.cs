@@ -352,7 +352,7 @@ namespace Ralleza.Windows.Core
                     return;
                 }
 
-                await UploadService.SendNotes(webService).ConfigureAwait(false);
+                await UploadService.SendNotes(webService, ct).ConfigureAwait(false);
                 progress?.Report(20);
                 ct.ThrowIfCancellationRequested();
 
@@ -511,6 +511,7 @@ namespace Ralleza.Windows.Core
                 if (sync)
                 {
                     WriteChunks(chunks);
+                    WaitQueue();
                 }
                 else
                 {
@@ -560,6 +561,7 @@ namespace Ralleza.Windows.Core
                 if (sync)
                 {
                     WriteChunks(chunks);
+                    WaitQueue();
                 }
                 else
                 {
@@ -690,6 +692,18 @@ namespace Ralleza.Windows.Core
                 {
                     Log.Error(e, "Failed to save period chunk {PeriodId} {ChunkId}", chunk.Id, chunk.ChunkId);
                 }
+            }
+        }
+
+        /// <summary>
+        /// For the *Sync variants: the process may end next, so saves queued earlier are given a
+        /// moment to be written (the queue only writes files, it never needs the UI thread).
+        /// </summary>
+        private void WaitQueue()
+        {
+            if (!TaskFactoryWait().Wait(TimeSpan.FromSeconds(5)))
+            {
+                Log.Warning("Queued saves not written in time");
             }
         }
 
