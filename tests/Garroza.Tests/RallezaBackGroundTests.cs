@@ -98,7 +98,7 @@ namespace Garroza.Tests
             await engine.UploadTask();
 
             Assert.Empty(Stored(periodId));
-            Assert.Equal(new[] { ConnectionStatus.Offline, ConnectionStatus.Online }, _window.Notified);
+            Assert.Equal(new[] { ConnectionStatus.Offline, ConnectionStatus.Online }, _window.Notified.ToArray());
             Assert.Contains((await online.GetWeeklyPeriods()).DailyItems.SelectMany(x => x.Periods), x => x.Id == periodId);
         }
 
