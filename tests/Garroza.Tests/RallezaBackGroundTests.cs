@@ -19,6 +19,7 @@ namespace Garroza.Tests
         private readonly FakeWindow _window = new FakeWindow();
         private readonly List<Guid> _periodIds = new List<Guid>();
         private readonly HashSet<Guid> _chunkIds = new HashSet<Guid>();
+        private readonly List<string> _files = new List<string>();
         private DateTime _now = DateTime.UtcNow.AddMinutes(-30);
         private WebService _webService;
 
@@ -39,6 +40,13 @@ namespace Garroza.Tests
             {
                 File.Delete(Path.Combine(IoService.GetApplicationPath(), "Backups", chunkId + ".json"));
             }
+
+            foreach (var file in _files)
+            {
+                File.Delete(file);
+                File.Delete(Path.Combine(IoService.GetApplicationPath(), "Backups", Path.GetFileName(file)));
+                File.Delete(Path.Combine(IoService.GetApplicationPath(), "LastScreenshot", Path.GetFileName(file)));
+            }
         }
 
         [Fact]
@@ -52,6 +60,9 @@ namespace Garroza.Tests
             engine.Start(project.Id, noteId);
             var periodId = Started(engine);
             _now = _now.AddMinutes(12);
+            var screenshot = IoService.SaveScreenshot(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }, _now);
+            _files.Add(screenshot);
+            engine.AddScreenshot(screenshot);
             engine.Save(onStopSave: true);
             engine.Stop();
             await engine.TaskFactoryWait();
@@ -66,10 +77,13 @@ namespace Garroza.Tests
             Assert.Equal(720, chunk.Duration);
             Assert.Equal("win_test", chunk.SessionId);
             Assert.False(chunk.IsIdle);
+            Assert.Equal(new[] { screenshot }, chunk.Screenshots.ToArray());
+            Assert.True(File.Exists(screenshot));
 
             await engine.UploadTask();
 
             Assert.Empty(Stored(periodId));
+            Assert.False(File.Exists(screenshot));
             Assert.NotNull(_window.LastSync);
             var weekly = await _webService.GetWeeklyPeriods();
             var period = weekly.DailyItems.SelectMany(x => x.Periods).Single(x => x.Id == periodId);
