@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Ralleza.Windows.ApiModels;
+using Ralleza.Windows.Core;
 using Ralleza.Windows.Core.Services;
 using Ralleza.Windows.Core.Tracking;
 using Ralleza.Windows.Enums;
@@ -115,10 +118,104 @@ namespace Garroza.Tests
             Assert.False(WeeklyLimit.IsReached(settings, 50 * 3600, 0));
         }
 
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Idle_input_opens_the_idle_dialog_once_or_pauses_without_asking(bool autoPause)
+        {
+            var settings = new SettingsInfoModel { DownTime = 10, IdleTimePermition = IdleTimePermitionType.Allowed, ScreenshotCount = 0, AutoPause = autoPause };
+            var window = new FakeWindow();
+            var probe = new FakeProbe { Idle = TimeSpan.FromMinutes(3) };
+            var engine = NewEngine(settings, window, probe);
+
+            engine.Start(Guid.NewGuid(), Guid.NewGuid());
+            engine.Tick();
+            Assert.Null(engine.DateDowntime);
+
+            probe.Idle = TimeSpan.FromMinutes(11);
+            engine.Tick();
+            engine.Tick();
+
+            Assert.Equal(Now.AddMinutes(-11), engine.DateDowntime);
+            Assert.False(engine.IsLocalTimeDiffDowntime);
+            Assert.Equal(autoPause ? 0 : 1, window.Downtimes);
+            Assert.Equal(autoPause ? new[] { (Now.AddMinutes(-11), true) } : new (DateTime, bool)[0], window.AutoPauses);
+            engine.Stop();
+        }
+
+        [Fact]
+        public async Task A_screenshot_the_tick_takes_is_stored_and_listed_on_the_next_chunk()
+        {
+            var settings = new SettingsInfoModel { DownTime = 10, ScreenshotCount = 60 };
+            var window = new FakeWindow();
+            var engine = NewEngine(settings, window, new FakeProbe { Jpeg = new byte[] { 1, 2, 3 } });
+
+            engine.Start(Guid.NewGuid(), Guid.NewGuid());
+            var periodId = engine.CurrentPeriodId.Value;
+            engine.Tick();
+            _now = Now.AddMinutes(5);
+            engine.Tick();
+            engine.Save(onStopSave: true);
+            engine.Stop();
+            await engine.TaskFactoryWait();
+
+            var chunk = IoService.LoadPeriods().Single(x => x.Id == periodId);
+            IoService.DeletePeriod(chunk);
+            var path = Assert.Single(chunk.Screenshots);
+            Assert.Equal(new[] { path }, window.Screenshots);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(path));
+            File.Delete(path);
+            File.Delete(IoService.GetLastScreenshotFileName());
+        }
+
+        private DateTime _now = Now;
+
+        private RallezaBackGround NewEngine(SettingsInfoModel settings, FakeWindow window, FakeProbe probe)
+        {
+            return new RallezaBackGround(settings, () => _now, () => null, "win_test", window, false)
+            {
+                Sampler = new TrackingSampler(probe, new Random(3)),
+            };
+        }
+
         private static ProcessInfoForSmartBlur Window(string name, int z, int x, int y, int w, int h, string url = null)
         {
             var rect = new WindowRect { Left = x, Top = y, Right = x + w, Bottom = y + h };
             return new ProcessInfoForSmartBlur(IntPtr.Zero, name, null, rect, z, false, ProcessRules.GetBrowserType(name), url);
+        }
+        private class FakeProbe : ISystemProbe
+        {
+            public TimeSpan Idle;
+            public byte[] Jpeg;
+
+            public TimeSpan GetIdleTime() => Idle;
+            public Tuple<IntPtr, string, string> GetForegroundWindow() => null;
+            public string GetBrowserUrl(IntPtr hWnd, BrowserType browser) => null;
+            public bool IsMeetingRunning() => false;
+            public bool IsVpnEnabled() => false;
+            public List<string> GetRemovableDrives() => new List<string>();
+            public byte[] CaptureScreens(SettingsInfoModel settings) => Jpeg;
+        }
+
+        private class FakeWindow : IRallezaBackGroundWindow, ISamplingWindow
+        {
+            public int Downtimes;
+            public readonly List<(DateTime, bool)> AutoPauses = new List<(DateTime, bool)>();
+            public readonly List<string> Screenshots = new List<string>();
+
+            public ConnectionStatus ConnectionStatus { get; set; }
+            public void SetIsRun(bool isRun) { }
+            public void PeriodClosed(Guid projectId, Guid noteInternalId, double seconds) { }
+            public void RestartWindowClock() { }
+            public void SettingsUpdated(SettingsInfoModel settings) { }
+            public void ConnectionNotify(ConnectionStatus status) { }
+            public void Synced(DateTime utcNow) { }
+            public void SetServerDate(DateTime serverUtcNow) { }
+            public void ShowDowntime() => Downtimes++;
+            public void AutoPause(DateTime downtimeStart, bool needRemoval) => AutoPauses.Add((downtimeStart, needRemoval));
+            public void ScreenshotTaken(string path, DateTime utc, SettingsInfoModel settings) => Screenshots.Add(path);
+            public void MeetingChanged(bool started) { }
+            public void CheckWeeklyLimit(SettingsInfoModel settings) { }
         }
     }
 }

@@ -1,6 +1,10 @@
 using System;
 using System.Linq;
 using System.Windows;
+using Ralleza.Data.Events;
+using Ralleza.Data.Events.Desktop;
+using Ralleza.Windows.Core.Services;
+using Ralleza.Windows.Core.Tracking;
 using Ralleza.Windows.Enums;
 using Ralleza.Windows.Models;
 using Ralleza.Windows.Resourses.locales;
@@ -27,7 +31,7 @@ namespace Ralleza.Windows.Core
         /// calls run synchronously, so IsRun is set before Start or Stop returns; the connection
         /// calls come from the upload and are posted, so an upload never waits for the UI thread.
         /// </summary>
-        private sealed class MainWindowLink : IRallezaBackGroundWindow
+        private sealed class MainWindowLink : IRallezaBackGroundWindow, ISamplingWindow
         {
             public ConnectionStatus ConnectionStatus
             {
@@ -113,6 +117,127 @@ namespace Ralleza.Windows.Core
             public void SetServerDate(DateTime serverUtcNow)
             {
                 App.Clock = new CustomClock(serverUtcNow, TimeZoneInfo.Local, false);
+            }
+
+            public void ShowDowntime()
+            {
+                Post(() =>
+                {
+                    var window = MainWindow.SelfRef;
+                    if (window == null || (window.DownTimeModalWindow != null && window.DownTimeModalWindow.IsLoaded))
+                    {
+                        return;
+                    }
+
+                    window.DownTimeModalWindow = new DownTime();
+                    window.DownTimeModalWindow.Show();
+                    RallezaHelper.FlashWindow(window);
+                    EventService.Instance.SaveEvent(RallezaEventTypes.IdleTimeActivated, new IdleTimeActivated());
+                });
+            }
+
+            /// <summary>
+            /// The idle dialog's Pause without the dialog.
+            /// </summary>
+            public void AutoPause(DateTime downtimeStart, bool needRemoval)
+            {
+                Post(() =>
+                {
+                    var window = MainWindow.SelfRef;
+                    var background = window?.BackGround;
+                    if (background == null)
+                    {
+                        return;
+                    }
+
+                    background.Save(downtimeStart, needRemoval, upload: true);
+                    background.Stop(false, downtimeStart, needRemoval);
+                    background.LastActiveTime = App.Clock.UtcNow;
+                    background.DateDowntime = null;
+                    background.IsLocalTimeDiffDowntime = false;
+                    ShowPaused(window);
+                });
+            }
+
+            public void ScreenshotTaken(string path, DateTime utc, SettingsInfoModel settings)
+            {
+                Post(() =>
+                {
+                    var window = MainWindow.SelfRef;
+                    if (settings.ScreenshotNotify)
+                    {
+                        window?.PrintScreenNotify();
+                    }
+
+                    if (settings.PlaySound)
+                    {
+                        RallezaHelper.PlaySound();
+                    }
+
+                    window?.ViewModel?.SetLastScreenshot(ScreenshotSchedule.PerHour(settings), IoService.GetLastScreenshotFileName(), utc);
+                    var saved = SettingsService.Get();
+                    saved.LastScreenshotDate = utc;
+                    SettingsService.Save(saved);
+                });
+            }
+
+            public void MeetingChanged(bool started)
+            {
+                Post(() => MainWindow.SelfRef?.ShowNotification("Garroza", started ? Locale.Meeting_Started : Locale.Meeting_Stopped));
+            }
+
+            /// <summary>
+            /// The week's total as the window shows it: the weekly seconds without the running
+            /// period plus WindowClock.
+            /// </summary>
+            public void CheckWeeklyLimit(SettingsInfoModel settings)
+            {
+                Post(() =>
+                {
+                    var window = MainWindow.SelfRef;
+                    var background = window?.BackGround;
+                    if (background == null || !background.IsStarted || background.DateDowntime != null
+                        || !WeeklyLimit.IsReached(settings, window.ViewModel.WeeklyTimeSecondsWithOutCurrentPeriod, window.WindowClock.Elapsed.TotalSeconds))
+                    {
+                        return;
+                    }
+
+                    Log.Information("Weekly limit of {Hours} h reached, tracking stops", settings.Worklimit);
+                    background.Save(onStopSave: true);
+                    background.Stop(false);
+                    background.Upload();
+                    ShowPaused(window);
+                    window.ShowNotification("Garroza", Locale.WeeklyLimitMainWindow);
+                });
+            }
+
+            /// <summary>
+            /// Tray and buttons as after the idle dialog's Pause.
+            /// </summary>
+            private static void ShowPaused(MainWindow window)
+            {
+                window.SetNotifyIconImage(NotifyIconType.Default);
+                window.BtnRefreshProjects.IsEnabled = true;
+                window.SetNotifyIconTrackingButtons(true);
+            }
+
+            /// <summary>
+            /// Runs on the UI thread later; the sampling calls come under the engine's lock and must
+            /// not wait for the UI thread.
+            /// </summary>
+            private static void Post(Action action)
+            {
+                Application.Current?.Dispatcher?.BeginInvoke(new Action(() =>
+                {
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Error(e, "Sampling window update failed");
+                    }
+                }));
             }
         }
     }

@@ -753,6 +753,7 @@ namespace Ralleza.Windows.Core
                         FileName = Path.GetFileName(path),
                         OriginBytes = File.ReadAllBytes(path),
                     };
+                    file.ResizedBytes = Tracking.ScreenCapture.Resize(file.OriginBytes);
                     if (await webService.UploadScreenshot(period.Id, file, ct).ConfigureAwait(false))
                     {
                         IoService.DeleteScreenshot(path);

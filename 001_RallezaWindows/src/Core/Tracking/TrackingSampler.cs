@@ -155,6 +155,11 @@ namespace Ralleza.Windows.Core.Tracking
             return result;
         }
 
+        public byte[] CaptureScreens(SettingsInfoModel settings)
+        {
+            return _probe.CaptureScreens(settings);
+        }
+
         /// <summary>
         /// The drives could not be sent; the next check sends them again.
         /// </summary>
