@@ -161,6 +161,7 @@ namespace Garroza.Tests
 
             var chunk = IoService.LoadPeriods().Single(x => x.Id == periodId);
             IoService.DeletePeriod(chunk);
+            File.Delete(Path.Combine(IoService.GetApplicationPath(), "Backups", chunk.ChunkId + ".json"));
             var path = Assert.Single(chunk.Screenshots);
             Assert.Equal(new[] { path }, window.Screenshots);
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(path));
