@@ -25,14 +25,17 @@ namespace Squirrel
         /// <summary>
         /// urlOrPath is the release folder; a relative one is taken from the program's folder.
         /// RootAppDirectory is rootDirectory (default %LOCALAPPDATA%) joined with applicationName
-        /// (default: the folder above the app-x.y.z folder the program runs in, else the program's
-        /// name).
+        /// (default: the program's name) when either is given; else the folder above the
+        /// app-x.y.z folder the program runs in, or the program's own folder when it runs from none
+        /// (not installed), so that RootAppDirectory\Garroza.exe is there to start.
         /// </summary>
         public UpdateManager(string urlOrPath, string applicationName = null, string rootDirectory = null)
         {
             _releasesFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, urlOrPath ?? string.Empty);
-            RootAppDirectory = Path.Combine(rootDirectory ?? Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                applicationName ?? GetApplicationName());
+            RootAppDirectory = rootDirectory == null && applicationName == null
+                ? GetDefaultRoot()
+                : Path.Combine(rootDirectory ?? Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                    applicationName ?? GetApplicationName());
         }
 
         /// <summary>
@@ -132,9 +135,7 @@ namespace Squirrel
         {
             var exeName = exeToStart ?? Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName);
             var current = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
-            var root = GetAppFolderVersion(current) != null
-                ? Path.GetDirectoryName(current)
-                : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), GetApplicationName());
+            var root = GetDefaultRoot();
 
             var newest = Directory.Exists(root)
                 ? Directory.GetDirectories(root, "app-*")
@@ -187,6 +188,12 @@ namespace Squirrel
         {
             var match = AppFolderRegex.Match(Path.GetFileName(folder.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar)));
             return match.Success ? Version.Parse(match.Groups[1].Value) : null;
+        }
+
+        private static string GetDefaultRoot()
+        {
+            var current = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            return GetAppFolderVersion(current) != null ? Path.GetDirectoryName(current) : current;
         }
 
         private static string GetApplicationName()
