@@ -76,7 +76,7 @@ namespace Ralleza.Windows
                     .WithUniqueWarningsByTimespan(TimeSpan.FromSeconds(20))
                     .WriteTo.File(logPath, LogEventLevel.Verbose, "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}", shared: true, retainedFileCountLimit: 31, rollingInterval: RollingInterval.Day)
                     .WriteTo.ApplicationInsights(conf, TelemetryConverter.Traces, LogEventLevel.Error)
-                    .WriteTo.Http("https://logs-api.example/api/Logs", 1000, restrictedToMinimumLevel: LogEventLevel.Warning)
+                    .WriteTo.Http("https://logs-api.example/api/Logs", queueLimitBytes: null, logEventsInBatchLimit: 1000, restrictedToMinimumLevel: LogEventLevel.Warning)
                     .CreateLogger();
 
                 var administration = settings.IsAdministrator;

@@ -284,10 +284,10 @@ namespace Ralleza.Windows
                     var tokenResult = AsyncHelpers.RunSync(() =>
                     WebService.GetToken(loginModel.Login, loginModel.Password,
                         idSrvPath));
-                    var token = tokenResult.Item2;
-                    if (tokenResult == null)
+                    var token = tokenResult?.Item2;
+                    if (token == null)
                     {
-                        AddErrorMessageFromResource("Invalid_login_or_password");
+                        AddErrorMessageFromResource(Locale.Login_Invalid_login_or_password);
                         return;
                     }
 
