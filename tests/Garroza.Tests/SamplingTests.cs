@@ -141,6 +141,10 @@ namespace Garroza.Tests
             Assert.Equal(autoPause ? 0 : 1, window.Downtimes);
             Assert.Equal(autoPause ? new[] { (Now.AddMinutes(-11), true) } : new (DateTime, bool)[0], window.AutoPauses);
             engine.Stop();
+
+            // Stopped with the dialog still pending (e.g. by the Stop button): the next period
+            // starts without it.
+            Assert.Null(engine.DateDowntime);
         }
 
         [Fact]

@@ -556,6 +556,10 @@ namespace Ralleza.Windows.Core
                     OnStopped(now);
                     Log.Information("Tracking stopped {PeriodId}, {Seconds} s", CurrentPeriodId, seconds);
                     CurrentPeriodId = null;
+
+                    // A pending idle dialog belongs to this period; left set, the next period would
+                    // neither save chunks nor look for idle time or take screenshots.
+                    DateDowntime = null;
                 }
 
                 if (sync)
