@@ -57,8 +57,8 @@ namespace Ralleza.Windows.Core.Services
         [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         public static extern int GetWindowText(IntPtr hWnd, StringBuilder lpString, int nMaxCount);
 
-        [DllImport("user32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-        private static extern int GetWindowTextLength(IntPtr hWnd);
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        private static extern int InternalGetWindowText(IntPtr hWnd, StringBuilder pString, int cchMaxCount);
 
         /// <summary>
         /// Lets msg through the UIPI filter of hWnd. SetLastError is on: callers read
@@ -162,16 +162,14 @@ namespace Ralleza.Windows.Core.Services
             return (int)processId;
         }
 
+        /// <summary>
+        /// InternalGetWindowText sends no message, so reading the title of one of this program's own
+        /// windows never waits for the UI thread (the engine samples under its lock).
+        /// </summary>
         public static string GetWindowTitle(IntPtr hWnd)
         {
-            var length = GetWindowTextLength(hWnd);
-            if (length <= 0)
-            {
-                return string.Empty;
-            }
-
-            var sb = new StringBuilder(length + 1);
-            GetWindowText(hWnd, sb, sb.Capacity);
+            var sb = new StringBuilder(512);
+            InternalGetWindowText(hWnd, sb, sb.Capacity);
             return sb.ToString();
         }
 
