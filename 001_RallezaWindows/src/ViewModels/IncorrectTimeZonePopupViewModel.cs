@@ -104,7 +104,7 @@ namespace Ralleza.Windows.ViewModels
                 if (!result)
                 {
                     Log.Information("Change timezone failed");
-                    new ChangeTimeZoneErrorMessageBox { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = Application.Current.MainWindow }.Show();
+                    new ChangeTimeZoneErrorMessageBox { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = MainWindow.SelfRef }.Show();
                     return;
                 }
 
