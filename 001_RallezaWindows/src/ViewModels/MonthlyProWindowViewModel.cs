@@ -24,8 +24,8 @@ namespace Ralleza.Windows.ViewModels
         public MonthlyProWindowViewModel()
         {
             var projectsInfo = ProjectService.Get();
-            // Some cultures return a thirteenth, empty month name, which then appears in the list
-            // and maps to 13.
+            // Cultures return a thirteenth month name, empty in most; the list offers the first
+            // twelve.
             var monthNames = Thread.CurrentThread.CurrentCulture.DateTimeFormat.MonthNames;
             // The years offered are the current year and the nine before it, newest first.
             var years = Enumerable.Range(0, 10).Select(x => DateTime.Now.Year - x);
@@ -51,7 +51,7 @@ namespace Ralleza.Windows.ViewModels
             ProjectNames = new ObservableCollection<string>(_projectMap.Keys);
             // Month numbers are 1-based: the first name maps to 1.
             _monthNameMap = monthNames.Select((x, i) => new KeyValuePair<string, int>(x, i + 1)).ToDictionary(x => x.Key, x => x.Value);
-            Months = new ObservableCollection<string>(monthNames);
+            Months = new ObservableCollection<string>(monthNames.Take(12));
             Years = new ObservableCollection<int>(years);
             ReportTypes = new ObservableCollection<string>(_reportTypeMap.Keys); 
             SelectedMonth = _monthNameMap.First(x => x.Value == DateTime.Now.Month).Key;
