@@ -4,6 +4,7 @@ using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ralleza.Windows.ApiModels;
 using Serilog;
@@ -195,7 +196,8 @@ namespace Ralleza.Windows.Core.Services
         {
             try
             {
-                var obj = JObject.Parse(json);
+                // Date-like text (CreatedAt) stays as sent, as WebService reads it.
+                var obj = JsonConvert.DeserializeObject<JObject>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
                 var baseType = obj.ToObject<RallezaNotificationApiModel>().BaseType;
                 switch (baseType)
                 {
