@@ -148,6 +148,31 @@ namespace Garroza.Tests
         }
 
         [Fact]
+        public async Task The_ten_minute_chunk_waits_while_no_input_is_seen()
+        {
+            var settings = new SettingsInfoModel { DownTime = 30, IdleTimePermition = IdleTimePermitionType.Allowed, ScreenshotCount = 0 };
+            var probe = new FakeProbe { Idle = TimeSpan.FromMinutes(2) };
+            var engine = NewEngine(settings, new FakeWindow(), probe);
+
+            engine.Start(Guid.NewGuid(), Guid.NewGuid());
+            var periodId = engine.CurrentPeriodId.Value;
+            _now = Now.AddMinutes(11);
+            engine.Tick();
+            await engine.TaskFactoryWait();
+            Assert.DoesNotContain(IoService.LoadPeriods(), x => x.Id == periodId);
+
+            probe.Idle = TimeSpan.Zero;
+            engine.Tick();
+            engine.Stop();
+            await engine.TaskFactoryWait();
+
+            var chunk = Assert.Single(IoService.LoadPeriods(), x => x.Id == periodId);
+            IoService.DeletePeriod(chunk);
+            File.Delete(Path.Combine(IoService.GetApplicationPath(), "Backups", chunk.ChunkId + ".json"));
+            Assert.Equal(660, chunk.Duration);
+        }
+
+        [Fact]
         public async Task A_screenshot_the_tick_takes_is_stored_and_listed_on_the_next_chunk()
         {
             var settings = new SettingsInfoModel { DownTime = 10, ScreenshotCount = 60 };

@@ -453,7 +453,8 @@ namespace Ralleza.Windows.Core
 
         /// <summary>
         /// The per-second tick while started: the sampling's OnTick, then a chunk is saved and
-        /// uploaded once SaveInterval has passed (not while an idle dialog is pending).
+        /// uploaded once SaveInterval has passed (not while an idle dialog is pending, nor while no
+        /// input has been seen for a minute).
         /// </summary>
         internal void Tick()
         {
@@ -469,7 +470,10 @@ namespace Ralleza.Windows.Core
 
                     var now = _utcNow();
                     OnTick(now);
-                    save = _isStarted && DateDowntime == null && now - DateIntervalStart >= SaveInterval;
+                    // While no input has been seen for a minute the chunk waits, so idle time that
+                    // the idle dialog may yet remove is not saved as work.
+                    save = _isStarted && DateDowntime == null && now - DateIntervalStart >= SaveInterval
+                           && now - LastActiveTime < TimeSpan.FromMinutes(1);
                 }
 
                 if (save)
