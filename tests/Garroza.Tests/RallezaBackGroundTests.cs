@@ -60,9 +60,7 @@ namespace Garroza.Tests
             engine.Start(project.Id, noteId);
             var periodId = Started(engine);
             _now = _now.AddMinutes(12);
-            var screenshot = IoService.SaveScreenshot(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }, _now);
-            _files.Add(screenshot);
-            engine.AddScreenshot(screenshot);
+            var screenshot = Screenshot(engine, _now);
             engine.Save(onStopSave: true);
             engine.Stop();
             await engine.TaskFactoryWait();
@@ -150,28 +148,33 @@ namespace Garroza.Tests
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public async Task Stopping_at_a_downtime_start_ends_the_period_there_and_drops_or_keeps_the_idle_span(bool needRemoval)
+        public async Task Pausing_at_a_downtime_start_ends_the_period_there_and_drops_or_keeps_the_idle_span_with_its_screenshots(bool needRemoval)
         {
             var engine = NewEngine();
             engine.Start(Guid.NewGuid(), Guid.NewGuid());
             var periodId = Started(engine);
             var downtimeStart = _now.AddMinutes(4);
+            // The last input was seen on the tick just after the downtime start.
+            engine.LastActiveTime = downtimeStart.AddSeconds(0.5);
+            var idleScreenshot = Screenshot(engine, downtimeStart.AddMinutes(2));
             _now = _now.AddMinutes(9);
 
-            // The idle dialog's Continue: LastActiveTime is now, then Save, Stop and Upload.
-            engine.LastActiveTime = _now;
-            engine.Save(downtimeStart, needRemoval, upload: true);
-            engine.Stop(false, downtimeStart, needRemoval);
+            // The idle dialog's Pause: Save and Stop at the pending downtime start.
+            engine.DateDowntime = downtimeStart;
+            engine.Save(engine.DateDowntime, needRemoval, upload: true);
+            engine.Stop(false, engine.DateDowntime, needRemoval);
             await engine.TaskFactoryWait();
 
             var chunks = Stored(periodId).OrderBy(x => x.DateStart).ToList();
             Assert.Equal(240, chunks[0].Duration);
             Assert.Equal(downtimeStart, chunks[0].DateEnd);
             Assert.False(chunks[0].IsIdle);
+            Assert.Empty(chunks[0].Screenshots);
             if (needRemoval)
             {
                 Assert.Single(chunks);
                 Assert.Equal(240, _window.Closed.Single().Item3);
+                Assert.False(File.Exists(idleScreenshot));
             }
             else
             {
@@ -179,13 +182,70 @@ namespace Garroza.Tests
                 Assert.True(chunks[1].IsIdle);
                 Assert.Equal(downtimeStart, chunks[1].DateStart);
                 Assert.Equal(300, chunks[1].Duration);
+                Assert.Equal(new[] { idleScreenshot }, chunks[1].Screenshots.ToArray());
                 Assert.Equal(540, _window.Closed.Single().Item3);
             }
+        }
+
+        [Fact]
+        public async Task A_stop_while_the_idle_dialog_is_pending_saves_work_up_to_the_downtime_and_removes_the_idle_span()
+        {
+            var engine = NewEngine();
+            engine.Start(Guid.NewGuid(), Guid.NewGuid());
+            var periodId = Started(engine);
+            var workScreenshot = Screenshot(engine, _now.AddMinutes(3));
+            var idleScreenshot = Screenshot(engine, _now.AddMinutes(6));
+            engine.DateDowntime = _now.AddMinutes(4);
+            _now = _now.AddMinutes(9);
+
+            // The Stop button: no downtime start is passed.
+            engine.Save(onStopSave: true);
+            engine.Stop();
+            await engine.TaskFactoryWait();
+
+            var chunk = Stored(periodId).Single();
+            Assert.False(chunk.IsIdle);
+            Assert.Equal(240, chunk.Duration);
+            Assert.Equal(new[] { workScreenshot }, chunk.Screenshots.ToArray());
+            Assert.False(File.Exists(idleScreenshot));
+            Assert.Null(engine.DateDowntime);
+        }
+
+        [Fact]
+        public async Task Switching_task_while_tracking_sends_the_task_queue()
+        {
+            _webService = await _server.SignIn();
+            var project = (await _webService.GetProjects()).First();
+            var added = new NoteClientModel { InternalId = Guid.NewGuid(), ProjectId = project.Id, Type = NoteType.New, Message = "Task added while tracking", DateTime = _now };
+            var engine = NewEngine();
+            engine.Start(project.Id, project.Notes.First().InternalId);
+            Started(engine);
+            _now = _now.AddMinutes(2);
+
+            // As the main window adds a task while tracking: queued, then selected.
+            IoService.AddNote(added);
+            await engine.StartNext(project.Id, added.InternalId);
+            Started(engine);
+            for (var i = 0; i < 100 && IoService.LoadNotes().Any(x => x.InternalId == added.InternalId); i++)
+            {
+                await Task.Delay(100);
+            }
+
+            Assert.Contains((await _webService.GetProjects()).SelectMany(x => x.Notes), x => x.InternalId == added.InternalId);
+            engine.Stop();
         }
 
         private RallezaBackGround NewEngine()
         {
             return new RallezaBackGround(new SettingsInfoModel(), () => _now, () => _webService, "win_test", _window, false);
+        }
+
+        private string Screenshot(RallezaBackGround engine, DateTime date)
+        {
+            var path = IoService.SaveScreenshot(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }, date);
+            _files.Add(path);
+            engine.AddScreenshot(path, date);
+            return path;
         }
 
         private Guid Started(RallezaBackGround engine)

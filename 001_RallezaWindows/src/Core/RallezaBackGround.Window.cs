@@ -137,7 +137,8 @@ namespace Ralleza.Windows.Core
             }
 
             /// <summary>
-            /// The idle dialog's Pause without the dialog.
+            /// The idle dialog's Pause without the dialog; the window is left as the Stop button
+            /// leaves it.
             /// </summary>
             public void AutoPause(DateTime downtimeStart, bool needRemoval)
             {
@@ -151,11 +152,10 @@ namespace Ralleza.Windows.Core
                     }
 
                     background.Save(downtimeStart, needRemoval, upload: true);
-                    background.Stop(false, downtimeStart, needRemoval);
+                    window.BtnStop_Click(null, EventArgs.Empty);
                     background.LastActiveTime = App.Clock.UtcNow;
                     background.DateDowntime = null;
                     background.IsLocalTimeDiffDowntime = false;
-                    ShowPaused(window);
                 });
             }
 
@@ -203,22 +203,9 @@ namespace Ralleza.Windows.Core
                     }
 
                     Log.Information("Weekly limit of {Hours} h reached, tracking stops", settings.Worklimit);
-                    background.Save(onStopSave: true);
-                    background.Stop(false);
-                    background.Upload();
-                    ShowPaused(window);
+                    window.BtnStop_Click(null, EventArgs.Empty);
                     window.ShowNotification("Garroza", Locale.WeeklyLimitMainWindow);
                 });
-            }
-
-            /// <summary>
-            /// Tray and buttons as after the idle dialog's Pause.
-            /// </summary>
-            private static void ShowPaused(MainWindow window)
-            {
-                window.SetNotifyIconImage(NotifyIconType.Default);
-                window.BtnRefreshProjects.IsEnabled = true;
-                window.SetNotifyIconTrackingButtons(true);
             }
 
             /// <summary>

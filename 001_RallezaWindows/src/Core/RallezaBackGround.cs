@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ralleza.Windows.ApiModels;
 using Ralleza.Windows.Core.Services;
+using Ralleza.Windows.Core.Tracking;
 using Ralleza.Windows.Enums;
 using Ralleza.Windows.Models;
 using Serilog;
@@ -62,9 +63,9 @@ namespace Ralleza.Windows.Core
     /// sequential background queue (TaskFactoryWait awaits it); the *Sync variants write inline.
     /// UI work is done on the calling thread through the window sink, never from the queue, so
     /// nothing here waits for a blocked UI thread.
-    /// The sampling of issue 8 plugs in through the partial methods OnStarted, OnTick,
-    /// OnStopped and OnSettingsUpdated, and gives each chunk its screenshots (AddScreenshot) and
-    /// VPN flag (VpnEnabled).
+    /// The sampling plugs in through the partial methods OnStarted, OnTick, OnStopped and
+    /// OnSettingsUpdated, and gives each chunk its screenshots (AddScreenshot) and VPN flag
+    /// (VpnEnabled).
     /// </summary>
     public partial class RallezaBackGround
     {
@@ -86,7 +87,7 @@ namespace Ralleza.Windows.Core
         private readonly string _sessionId;
         private readonly IRallezaBackGroundWindow _window;
         private readonly bool _useTimer;
-        private readonly List<string> _screenshots = new List<string>();
+        private readonly List<(string Path, DateTime Date)> _screenshots = new List<(string Path, DateTime Date)>();
         private Task _queue = Task.CompletedTask;
         private Timer _tickTimer;
         private SettingsInfoModel _settings;
@@ -159,18 +160,18 @@ namespace Ralleza.Windows.Core
         internal bool? VpnEnabled { get; set; }
 
         /// <summary>
-        /// A screenshot file taken during the running period; the next chunk carries it and the
-        /// upload sends it.
+        /// A screenshot file taken during the running period at date (App clock); the chunk whose
+        /// span holds it carries it and the upload sends it.
         /// </summary>
-        internal void AddScreenshot(string path)
+        internal void AddScreenshot(string path, DateTime date)
         {
             lock (_lock)
             {
-                _screenshots.Add(path);
+                _screenshots.Add((path, date));
             }
         }
 
-        // Hooks for the sampling (issue 8). They run under _lock, so InMemoryDataStore and the
+        // Hooks for the sampling. They run under _lock, so InMemoryDataStore and the
         // state above may be used from them without more locking.
         partial void OnStarted(DateTime utcNow);
 
@@ -228,7 +229,9 @@ namespace Ralleza.Windows.Core
 
         /// <summary>
         /// Switches the running period to another task: the current one is closed and saved and
-        /// a new one begins. The task completes when the closed period's chunk is written.
+        /// a new one begins, and the store is uploaded as after a stop, so a task added or deleted
+        /// while tracking reaches the server before the next sync. The task completes when the
+        /// closed period's chunk is written.
         /// </summary>
         public Task StartNext(Guid projectId, Guid noteInternalId)
         {
@@ -257,6 +260,7 @@ namespace Ralleza.Windows.Core
                 }
 
                 var written = Enqueue(() => WriteChunks(chunks));
+                Upload();
                 _window.PeriodClosed(oldProjectId, oldNoteId, seconds);
                 _window.RestartWindowClock();
                 return written;
@@ -269,9 +273,10 @@ namespace Ralleza.Windows.Core
         }
 
         /// <summary>
-        /// Ends the period. With downtimeStart it ends there, and the idle span up to
-        /// LastActiveTime is dropped when needRemoval, else saved as an idle chunk. byUser is
-        /// false on the idle dialog and break paths.
+        /// Ends the period. With downtimeStart it ends there, and the idle span up to now is
+        /// dropped when needRemoval, else saved as an idle chunk. Without downtimeStart a pending
+        /// DateDowntime is taken, with the idle dialog's default removal. byUser is false on the
+        /// idle dialog and break paths.
         /// </summary>
         public void Stop(bool byUser = true, DateTime? downtimeStart = null, bool needRemoval = false)
         {
@@ -587,11 +592,20 @@ namespace Ralleza.Windows.Core
 
         /// <summary>
         /// Cuts the unsaved part of the period, from DateIntervalStart to now or to downtimeStart,
-        /// into a work chunk and (downtime kept) an idle chunk up to LastActiveTime, and moves
-        /// DateIntervalStart past them. Called under _lock.
+        /// into a work chunk and (downtime kept) an idle chunk up to now, and moves
+        /// DateIntervalStart past them. Screenshots of a removed idle span are deleted. Called
+        /// under _lock.
         /// </summary>
         private List<PeriodV2> TakeChunks(DateTime now, DateTime? downtimeStart, bool needRemoval, bool final)
         {
+            if (downtimeStart == null && DateDowntime != null)
+            {
+                // Stopped while the idle dialog is pending: the idle span goes as the dialog
+                // would take it without a change of its checkbox.
+                downtimeStart = DateDowntime;
+                needRemoval = IdleRules.DefaultNeedRemoval(_settings);
+            }
+
             var chunks = new List<PeriodV2>();
             var start = DateIntervalStart;
             var end = downtimeStart.HasValue && downtimeStart.Value < now ? downtimeStart.Value : now;
@@ -608,12 +622,13 @@ namespace Ralleza.Windows.Core
             if (downtimeStart.HasValue)
             {
                 var idleStart = DateIntervalStart;
-                var idleEnd = LastActiveTime > downtimeStart.Value ? LastActiveTime : now;
+                var idleEnd = now;
                 if ((idleEnd - idleStart).TotalSeconds >= MinChunkSeconds)
                 {
                     if (needRemoval)
                     {
                         Log.Information("Idle time removed {PeriodId} {IdleStart} - {IdleEnd}", CurrentPeriodId, idleStart, idleEnd);
+                        TakeScreenshots(idleEnd).ForEach(IoService.DeleteScreenshot);
                     }
                     else
                     {
@@ -635,7 +650,7 @@ namespace Ralleza.Windows.Core
 
         /// <summary>
         /// One chunk with the usage data InMemoryDataStore holds for its completed minutes (all of
-        /// it for the final chunk), the screenshots taken since the last chunk and the VPN flag.
+        /// it for the final chunk), the screenshots taken up to its end and the VPN flag.
         /// </summary>
         private PeriodV2 NewChunk(DateTime start, DateTime end, DateTime now, bool isIdle, bool final)
         {
@@ -650,10 +665,9 @@ namespace Ralleza.Windows.Core
                 SessionId = _sessionId,
                 Duration = (end - start).TotalSeconds,
                 IsIdle = isIdle,
-                Screenshots = new List<string>(_screenshots),
+                Screenshots = TakeScreenshots(end),
                 VpnEnabled = VpnEnabled,
             };
-            _screenshots.Clear();
 
             // Usage data goes with the work chunk; an idle chunk after it gets none.
             if (!isIdle)
@@ -686,6 +700,16 @@ namespace Ralleza.Windows.Core
             }
 
             return chunk;
+        }
+
+        /// <summary>
+        /// The screenshots taken up to end, which leave the list.
+        /// </summary>
+        private List<string> TakeScreenshots(DateTime end)
+        {
+            var taken = _screenshots.Where(x => x.Date <= end).Select(x => x.Path).ToList();
+            _screenshots.RemoveAll(x => x.Date <= end);
+            return taken;
         }
 
         private static void WriteChunks(List<PeriodV2> chunks)

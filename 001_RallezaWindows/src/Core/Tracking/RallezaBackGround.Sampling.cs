@@ -115,7 +115,7 @@ namespace Ralleza.Windows.Core
                 return;
             }
 
-            AddScreenshot(path);
+            AddScreenshot(path, utcNow);
             window?.ScreenshotTaken(path, utcNow, settings);
         }
 
