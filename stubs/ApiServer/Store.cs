@@ -212,7 +212,7 @@ public class Store
         (csv ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
             .Select(s => Guid.TryParse(s, out var g) ? g : Guid.Empty).Where(g => g != Guid.Empty).ToHashSet();
 
-    /// <summary>The week (Monday first) in the user's zone: each day's periods summed per period Id, and its breaks.</summary>
+    /// <summary>The week (Monday first) in the user's zone: each day's periods summed per period Id, and its paid breaks (the ones that count).</summary>
     public object WeeklyPeriods(User user)
     {
         var tz = Zone(user);
@@ -228,7 +228,7 @@ public class Store
                 NoteId = g.First().Note?.InternalId.ToString(),
                 Duration = g.Sum(p => p.Duration)
             }).ToList(),
-            Breaks = BreakPeriods.Where(b => LocalDay(b.DateStart, tz) == day).Select(b => new { b.Id, b.BreakId, b.Duration }).ToList()
+            Breaks = BreakPeriods.Where(b => LocalDay(b.DateStart, tz) == day && Data.Breaks.Any(x => x.Id == b.BreakId && x.Payable)).Select(b => new { b.Id, b.BreakId, b.Duration }).ToList()
         }).ToList();
         return new { Timezone = user.TimeZone, DailyItems = days };
     }
@@ -287,6 +287,7 @@ public class Store
             Id = Guid.NewGuid(), ChunkId = Guid.NewGuid(), ProjectId = projectId, Note = new PeriodNote { InternalId = note.InternalId },
             DateStart = startUtc, DateEnd = endUtc, SessionId = "manual", Duration = (endUtc - startUtc).TotalSeconds
         });
+        TrackedUntil(note.InternalId, endUtc);
         return errors;
     }
 
@@ -328,7 +329,15 @@ public class Store
             p.DateEnd = Utc(p.DateEnd);
             Periods.RemoveAll(x => x.ChunkId == p.ChunkId);
             Periods.Add(p);
+            if (p.Note != null) TrackedUntil(p.Note.InternalId, p.DateEnd);
         }
+    }
+
+    /// <summary>A task's DateTime is the end of its latest period, so the task tracked last is the latest.</summary>
+    private void TrackedUntil(Guid noteInternalId, DateTime end)
+    {
+        var note = Data.Projects.SelectMany(p => p.Notes).FirstOrDefault(n => n.InternalId == noteInternalId);
+        if (note != null && end > note.DateTime) note.DateTime = end;
     }
 
     /// <summary>Stores a finished break once and takes it off the allowance; false for an unknown break.</summary>

@@ -169,13 +169,14 @@ namespace Garroza.Tests
         }
 
         [Fact]
-        public async Task A_finished_break_comes_off_its_allowance_and_leaves_the_queue_once_sent()
+        public async Task A_finished_break_comes_off_its_allowance_until_spent_and_leaves_the_queue_once_sent()
         {
             var ws = await _server.SignIn();
             var allowance = (await ws.GetUserBreaks(default)).Breaks.First();
             allowance.UsedDuration = 0;
             allowance.RemainingDurationSeconds = 900;
-            allowance.RemainingCount = 2;
+            allowance.RemainingCount = 1;
+            allowance.IsAvailable = true;
             BreaksService.SaveSettings(new List<UserBreakApiModel> { allowance });
             var start = new DateTime(2026, 3, 2, 12, 0, 0, DateTimeKind.Utc);
 
@@ -188,7 +189,8 @@ namespace Garroza.Tests
             var saved = BreaksService.GetSettings().Single();
             Assert.Equal(600, saved.UsedDuration);
             Assert.Equal(300, saved.RemainingDurationSeconds);
-            Assert.Equal(1, saved.RemainingCount);
+            Assert.Equal(0, saved.RemainingCount);
+            Assert.False(saved.IsAvailable);
             Assert.Equal(done.Id, Assert.Single(BreaksService.LoadBreaks()).Id);
 
             await BreaksService.SendBreaks(ws);

@@ -123,6 +123,38 @@ namespace Garroza.Tests
         }
 
         [Fact]
+        public async Task An_uploaded_period_makes_its_task_the_last_active_one()
+        {
+            var ws = await _server.SignIn();
+            var website = (await ws.GetProjects()).Single(p => p.Id == WebsiteProject);
+            var tracked = website.Notes.OrderBy(n => n.DateTime).First();
+            var end = DateTime.UtcNow.AddMinutes(-1);
+            var period = new PeriodV2 { Id = Guid.NewGuid(), ProjectId = WebsiteProject, Note = new PeriodV2Note { InternalId = tracked.InternalId }, DateStart = end.AddMinutes(-10), DateEnd = end, Duration = 600 };
+
+            Assert.True(await ws.SendPeriods(new List<PeriodV2> { period }));
+
+            // The automatic start and the project switch pick the task with the latest DateTime.
+            var notes = (await ws.GetProjects()).Single(p => p.Id == WebsiteProject).Notes;
+            Assert.Equal(tracked.InternalId, notes.OrderByDescending(n => n.DateTime).First().InternalId);
+        }
+
+        [Fact]
+        public async Task The_week_lists_the_paid_breaks_only()
+        {
+            var ws = await _server.SignIn();
+            var start = DateTime.UtcNow.Date;
+            var breaks = (await ws.GetUserBreaks(default)).Breaks;
+            var paid = new BreakPeriod { Id = Guid.NewGuid(), BreakId = breaks.First(b => b.Payable).Id, DateStart = start, DateEnd = start.AddMinutes(10), Duration = 600 };
+            var unpaid = new BreakPeriod { Id = Guid.NewGuid(), BreakId = breaks.First(b => !b.Payable).Id, DateStart = start, DateEnd = start.AddMinutes(30), Duration = 1800 };
+            Assert.True(await ws.SendBreakPeriod(paid));
+            Assert.True(await ws.SendBreakPeriod(unpaid));
+
+            // RefreshTimerFromServer adds every listed break to the day and week totals.
+            var listed = (await ws.GetWeeklyPeriods()).DailyItems.SelectMany(d => d.Breaks).ToList();
+            Assert.Equal(paid.Id, Assert.Single(listed).Id);
+        }
+
+        [Fact]
         public async Task Reports_and_week_are_computed_from_uploaded_chunks()
         {
             var ws = await _server.SignIn();

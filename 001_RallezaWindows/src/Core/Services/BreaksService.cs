@@ -60,7 +60,8 @@ namespace Ralleza.Windows.Core.Services
 
         /// <summary>
         /// Ends the running break at utcNow, queues it for upload and takes it off its allowance
-        /// (UsedDuration, RemainingDurationSeconds, RemainingCount). Null when no break runs.
+        /// (UsedDuration, RemainingDurationSeconds, RemainingCount; available while some count and
+        /// time are left, as the server counts it). Null when no break runs.
         /// </summary>
         public static BreakPeriod StopBreak(DateTime utcNow)
         {
@@ -87,6 +88,7 @@ namespace Ralleza.Windows.Core.Services
                         allowance.UsedDuration += current.Duration;
                         allowance.RemainingDurationSeconds = Math.Max(0, allowance.RemainingDurationSeconds - current.Duration);
                         allowance.RemainingCount = Math.Max(0, allowance.RemainingCount - 1);
+                        allowance.IsAvailable = allowance.RemainingCount > 0 && allowance.RemainingDurationSeconds > 0;
                         SaveSettings(settings);
                     }
                 }
