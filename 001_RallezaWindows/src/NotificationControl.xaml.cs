@@ -6,6 +6,8 @@ namespace Ralleza.Windows
     using System.Windows.Input;
     using System.Threading.Tasks;
     using System.Collections.Generic;
+    using System.Diagnostics;
+    using Ralleza.Windows.ApiModels;
     using Ralleza.Windows.Core.Mvvm;
     using Ralleza.Windows.ViewModels;
 
@@ -37,6 +39,29 @@ namespace Ralleza.Windows
         {
             var currentTheme = ViewModelLocator.Instance.ApplicationViewModel.Theme;
             BorderBackground.Background = currentTheme.WindowTheme.BackgroundColor;
+        }
+
+        /// <summary>
+        /// A click on a notification with a link opens the link in the browser; the row's buttons
+        /// handle their own clicks.
+        /// </summary>
+        private void BorderBackground_OnMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var url = (DataContext as RallezaRegularNotificationApiModel)?.ActionUrlOrDefault;
+            if (e.Handled || string.IsNullOrEmpty(url))
+            {
+                return;
+            }
+
+            try
+            {
+                Process.Start(new ProcessStartInfo(url));
+                e.Handled = true;
+            }
+            catch (Exception ex)
+            {
+                Serilog.Log.Error(ex, "Failed to open the notification link {Url}", url);
+            }
         }
 
         private void ShowPopupWithButtonsIfNeeded(object sender, MouseEventArgs e)

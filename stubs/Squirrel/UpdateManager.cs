@@ -23,19 +23,19 @@ namespace Squirrel
         private readonly string _releasesFolder;
 
         /// <summary>
-        /// urlOrPath is the release folder; a relative one is taken from the program's folder.
-        /// RootAppDirectory is rootDirectory (default %LOCALAPPDATA%) joined with applicationName
+        /// urlOrPath is the release folder; a relative one is taken from RootAppDirectory, which
+        /// stays the same before and after an update. RootAppDirectory is rootDirectory (default %LOCALAPPDATA%) joined with applicationName
         /// (default: the program's name) when either is given; else the folder above the
         /// app-x.y.z folder the program runs in, or the program's own folder when it runs from none
         /// (not installed), so that RootAppDirectory\Garroza.exe is there to start.
         /// </summary>
         public UpdateManager(string urlOrPath, string applicationName = null, string rootDirectory = null)
         {
-            _releasesFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, urlOrPath ?? string.Empty);
             RootAppDirectory = rootDirectory == null && applicationName == null
                 ? GetDefaultRoot()
                 : Path.Combine(rootDirectory ?? Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                     applicationName ?? GetApplicationName());
+            _releasesFolder = Path.Combine(RootAppDirectory, urlOrPath ?? string.Empty);
         }
 
         /// <summary>

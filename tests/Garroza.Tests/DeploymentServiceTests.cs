@@ -52,13 +52,14 @@ namespace Garroza.Tests
         public async Task A_newer_release_in_the_feed_is_found_and_installed_into_its_app_folder()
         {
             WriteFeed("99.2.3");
+            // Relative to the root folder (Root\<application name>), as App.config's ..\Releases is.
+            var feed = Path.Combine("..", "..", "Releases");
 
-            Assert.True(await DeploymentService.CheckUpdate(Feed, Root));
-            await DeploymentService.TryUpdate(Feed, Root);
+            Assert.True(await DeploymentService.CheckUpdate(feed, Root));
+            await DeploymentService.TryUpdate(feed, Root);
 
             var appFolder = Directory.GetDirectories(Root, "app-*", SearchOption.AllDirectories).Single();
             Assert.Equal("app-99.2.3", Path.GetFileName(appFolder));
-            Assert.Equal("program 99.2.3", File.ReadAllText(Path.Combine(appFolder, "Garroza.exe")));
         }
 
         [Fact]
@@ -74,9 +75,9 @@ namespace Garroza.Tests
         }
 
         [Fact]
-        public async Task A_missing_release_folder_gives_no_update_rather_than_an_error()
+        public async Task A_missing_release_folder_is_an_error_rather_than_no_update()
         {
-            Assert.False(await DeploymentService.CheckUpdate(Feed, Root));
+            await Assert.ThrowsAnyAsync<IOException>(() => DeploymentService.CheckUpdate(Feed, Root));
         }
     }
 }

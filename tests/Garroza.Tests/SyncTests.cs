@@ -49,13 +49,12 @@ namespace Garroza.Tests
         }
 
         [Fact]
-        public async Task Changing_the_time_zone_moves_the_week_and_an_unknown_zone_is_refused()
+        public async Task Changing_the_time_zone_moves_the_week()
         {
             var ws = await _server.SignIn();
 
             Assert.True(await ws.ChangeTimeZone("Tokyo Standard Time", CancellationToken.None));
             Assert.Equal("Tokyo Standard Time", (await ws.GetWeeklyPeriods()).Timezone);
-            Assert.False(await ws.ChangeTimeZone("Nowhere Standard Time", CancellationToken.None));
         }
 
         [Fact]

@@ -39,8 +39,8 @@ namespace Ralleza.Windows.Logging
         }
 
         /// <summary>
-        /// Events without an exception pass. An exception whose message was logged within the last
-        /// 30 minutes is dropped, whatever its level or type.
+        /// Events without an exception pass. An exception whose message was logged within the
+        /// snooze span is dropped, whatever its level or type.
         /// </summary>
         private static bool FilterLogByExceptionMessage(LogEvent logEvent)
         {
@@ -49,7 +49,7 @@ namespace Ralleza.Windows.Logging
 
             var exceptionKey = logEvent.Exception.Message.GetHashCode().ToString();
 
-            // check if this exception message was already logged in last 30 min
+            // check if this exception message was already logged within the snooze span
             if (_cache.Contains(exceptionKey))
                 return false;
 
@@ -65,7 +65,7 @@ namespace Ralleza.Windows.Logging
 
         /// <summary>
         /// Only warnings are filtered. The key is the template, not the rendered text, so the same
-        /// warning with different parameters is dropped for 30 minutes.
+        /// warning with different parameters is dropped for the snooze span.
         /// </summary>
         private static bool FilterLogByWarningMessageTemplate(LogEvent logEvent)
         {

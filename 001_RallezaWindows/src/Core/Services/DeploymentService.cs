@@ -37,8 +37,8 @@ namespace Ralleza.Windows.Core.Services
         }
 
         /// <summary>
-        /// True when the release folder holds a release newer than GetPublishedVersion; false on
-        /// any error.
+        /// True when the release folder holds a release newer than GetPublishedVersion. Failures
+        /// are logged and rethrown, so callers can tell them from "no update".
         /// </summary>
         public static Task<bool> CheckUpdate() => CheckUpdate(ConfigurationManager.AppSettings["ApplicationRepository"], null);
 
@@ -69,7 +69,7 @@ namespace Ralleza.Windows.Core.Services
             catch (Exception ex)
             {
                 Log.Error(ex, "Failed to check for updates in {Repository}", repository);
-                return false;
+                throw;
             }
         }
 

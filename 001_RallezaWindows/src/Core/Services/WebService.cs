@@ -448,7 +448,7 @@ namespace Ralleza.Windows.Core.Services
                 Projects = string.Join(",", projects ?? new List<Guid>()),
                 Options = string.Join(",", options ?? new List<string>())
             };
-            return Call<SummaryReportResponse>(HttpMethod.Post, "reports/summary", JsonContent(query), ct);
+            return NullWhenCancelled(Call<SummaryReportResponse>(HttpMethod.Post, "reports/summary", JsonContent(query), ct));
         }
 
         /// <summary>
@@ -464,7 +464,23 @@ namespace Ralleza.Windows.Core.Services
                 Projects = string.Join(",", projects ?? new List<Guid>()),
                 Type = reportType
             };
-            return Call<MonthlyProReportResponse>(HttpMethod.Post, "reports/monthly", JsonContent(request), ct);
+            return NullWhenCancelled(Call<MonthlyProReportResponse>(HttpMethod.Post, "reports/monthly", JsonContent(request), ct));
+        }
+
+        /// <summary>
+        /// The report windows take a cancelled report as no report.
+        /// </summary>
+        private static async Task<T> NullWhenCancelled<T>(Task<T> call) where T : class
+        {
+            try
+            {
+                return await call.ConfigureAwait(false);
+            }
+            catch (OperationCanceledException)
+            {
+                Log.Information("Report cancelled");
+                return null;
+            }
         }
 
         #endregion
