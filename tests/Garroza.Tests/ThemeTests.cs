@@ -5,7 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection.Metadata;
 using System.Reflection.PortableExecutable;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 using Ralleza.Windows.ViewModels;
 using Ralleza.Windows.ViewModels.ColorThemes;
@@ -43,6 +45,53 @@ namespace Garroza.Tests
                 Assert.Equal(26, json.Count);
             }
         }
+
+        /// <summary>
+        /// Every window binds its background and text colour to the theme, and every theme path
+        /// the XAML binds to names properties of the theme classes that both theme files fill.
+        /// </summary>
+        [Fact]
+        public void Windows_bind_to_theme_colours_both_theme_files_fill()
+        {
+            var src = Path.Combine(TestsFolder(), "..", "..", "001_RallezaWindows", "src");
+            var xamls = Directory.GetFiles(src, "*.xaml", SearchOption.AllDirectories)
+                .Where(f => !f.Replace('\\', '/').Contains("/src/Garroza/")).ToList();
+            var missing = new List<string>();
+            foreach (var root in xamls.Select(f => XDocument.Load(f).Root).Where(r => r.Name.LocalName == "Window"))
+            {
+                foreach (var name in new[] { "Background", "Foreground" })
+                    if (((string)root.Attribute(name))?.Contains("ApplicationViewModel.Theme.") != true)
+                        missing.Add(root.Attribute(XName.Get("Class", "http://schemas.microsoft.com/winfx/2006/xaml")).Value + "." + name);
+            }
+
+            var assembly = typeof(ThemeFactoryJSON).Assembly;
+            var themes = new[] { "light", "dark" }.Select(n => JObject.Parse(new StreamReader(
+                assembly.GetManifestResourceStream(ApplicationViewModel.GetThemeResourcePath(n))).ReadToEnd())).ToList();
+            using (var pe = new PEReader(File.OpenRead(assembly.Location)))
+            {
+                var shapes = new ThemeShapes(pe.GetMetadataReader());
+                var paths = xamls.SelectMany(f => Regex.Matches(File.ReadAllText(f), @"ApplicationViewModel\.Theme\.([\w.]+)").Cast<Match>())
+                    .Select(m => m.Groups[1].Value).Distinct().ToList();
+                Assert.NotEmpty(paths);
+                foreach (var path in paths)
+                {
+                    var type = typeof(ApplicationTheme).FullName;
+                    var values = themes.Cast<JToken>().ToList();
+                    foreach (var segment in path.Split('.'))
+                    {
+                        type = shapes.Properties(type).FirstOrDefault(p => p.Key == segment).Value;
+                        values = values.Select(v => (v as JObject)?.GetValue(segment, StringComparison.OrdinalIgnoreCase)).ToList();
+                    }
+
+                    if (type != "System.Windows.Media.SolidColorBrush" || values.Any(v => v?.Type != JTokenType.String))
+                        missing.Add(path);
+                }
+            }
+
+            Assert.Empty(missing);
+        }
+
+        private static string TestsFolder([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
 
         /// <summary>
         /// Member names and type names of the theme classes, from metadata.
