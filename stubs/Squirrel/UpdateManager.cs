@@ -24,10 +24,11 @@ namespace Squirrel
 
         /// <summary>
         /// urlOrPath is the release folder; a relative one is taken from RootAppDirectory, which
-        /// stays the same before and after an update. RootAppDirectory is rootDirectory (default %LOCALAPPDATA%) joined with applicationName
-        /// (default: the program's name) when either is given; else the folder above the
-        /// app-x.y.z folder the program runs in, or the program's own folder when it runs from none
-        /// (not installed), so that RootAppDirectory\Garroza.exe is there to start.
+        /// stays the same before and after an update. RootAppDirectory is rootDirectory (default
+        /// %LOCALAPPDATA%) joined with applicationName (default: the program's name) when either is
+        /// given; else the folder above the app-x.y.z folder the program runs in, or the program's
+        /// own folder when it runs from none (not installed), so that RootAppDirectory\Garroza.exe
+        /// is there to start.
         /// </summary>
         public UpdateManager(string urlOrPath, string applicationName = null, string rootDirectory = null)
         {
