@@ -94,8 +94,9 @@ namespace Ralleza.Windows
                         //Для отправки в айдл пачку, надо чтобы это время было временем старта новой группы айдлов после даутайма
                         MainWindow.SelfRef.BackGround.LastDateDowntimeCheck = DateTime.UtcNow; ;
 
-                        // This is cleared before Save, Stop and Upload. The check further down
-                        // therefore sees only a value set again during those calls.
+                        // This is cleared before Save, Stop and Upload; the check further down
+                        // reads the value kept here.
+                        var isLocalTimeDiffDowntime = MainWindow.SelfRef.BackGround.IsLocalTimeDiffDowntime;
                         MainWindow.SelfRef.BackGround.IsLocalTimeDiffDowntime = false;
 
                         //Останавливаем текущий интервал и сохраняем его локально
@@ -118,7 +119,7 @@ namespace Ralleza.Windows
 
                         // The clock is refreshed before Start so the new period is stamped by the
                         // corrected clock.
-                        if (MainWindow.SelfRef.BackGround.IsLocalTimeDiffDowntime)
+                        if (isLocalTimeDiffDowntime)
                         {
                             Log.Warning($"Downtime caused by local time diff. Will update app clock");
                             RefreshClock();
@@ -137,8 +138,8 @@ namespace Ralleza.Windows
             }
             catch (Exception ex)
             {
-                // Failures are only logged. The state reset, icon update and Close below run
-                // whether or not the restart succeeded.
+                // Failures are logged. The state reset, icon update and Close below run whether
+                // or not the restart succeeded.
                 Log.Fatal(ex, "unhandled exception");
             }
 
@@ -160,11 +161,13 @@ namespace Ralleza.Windows
                 Log.Error(ex, "Failed to stop flashing main window");
             }
 
-            // Continuing leaves the tray in the tracking state. Pausing instead uses the Default
-            // icon and re-enables the tracking buttons.
-            MainWindow.SelfRef.SetNotifyIconImage(Enums.NotifyIconType.Online);
+            // Continuing leaves the tray in the tracking state; when no new period started, the
+            // tray and the sync button are left as pausing leaves them.
+            var isStarted = MainWindow.SelfRef.BackGround.IsStarted;
+            MainWindow.SelfRef.SetNotifyIconImage(isStarted ? Enums.NotifyIconType.Online : Enums.NotifyIconType.Default);
+            MainWindow.SelfRef.BtnRefreshProjects.IsEnabled = !isStarted;
 
-            MainWindow.SelfRef.SetNotifyIconTrackingButtons(false);
+            MainWindow.SelfRef.SetNotifyIconTrackingButtons(!isStarted);
 
             Close();
         }

@@ -108,8 +108,7 @@ namespace Ralleza.Windows
         /// </summary>
         private static void OnSpinChanged(DependencyObject src, DependencyPropertyChangedEventArgs e)
         {
-            (src as Loader).Spin = (bool)e.NewValue;
-            (src as Loader).SpinPropertyChanged((src as Loader).Spin);
+            (src as Loader).SpinPropertyChanged((bool)e.NewValue);
         }
 
         /// <summary>

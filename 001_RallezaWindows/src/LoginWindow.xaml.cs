@@ -423,9 +423,11 @@ namespace Ralleza.Windows
                             StopLoadingAnimation();
 
 
+                            // Item2 is the error text when the probe fails, so the configured path is
+                            // used then, as on auto sign-in.
                             var serverSettings = await WebService.TestInternalApiConnection();
 
-                            LoginComplete(token, serverSettings.Item2);
+                            LoginComplete(token, serverSettings.Item1 ? serverSettings.Item2 : ConfigurationManager.AppSettings["InternalApiPath"]);
                             break;
                         }
 

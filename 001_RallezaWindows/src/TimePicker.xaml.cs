@@ -75,8 +75,6 @@ namespace Ralleza.Windows
 
         private static void OnUse24HoursFormatChanged(DependencyObject src, DependencyPropertyChangedEventArgs e)
         {
-            (src as TimePicker).Use24HoursFormat = (bool)e.NewValue;
-
             (src as TimePicker).SetInputsText();
         }
 
@@ -146,9 +144,9 @@ namespace Ralleza.Windows
         {
             // increment hour by one; handle day rollover
             var nextTimeSpan = this.TimeOfDay.Add(TimeSpan.FromHours(1));
-            // Going past 24:00 wraps to hour 0 and keeps only the minutes. For example, 23:30
+            // Reaching 24:00 wraps to hour 0 and keeps only the minutes. For example, 23:30
             // becomes 00:30.
-            if (nextTimeSpan.TotalDays > 1)
+            if (nextTimeSpan.TotalDays >= 1)
             {
                 this.TimeOfDay = TimeSpan.FromMinutes(this.TimeOfDay.Minutes);
                 return;
@@ -223,9 +221,9 @@ namespace Ralleza.Windows
 
         private void PeriodPrev()
         {
-            // Hours 0 to 12 move forward 12 and keep their minutes, so 09:15 becomes 21:15. Later
+            // Hours 0 to 11 move forward 12 and keep their minutes, so 09:15 becomes 21:15. Later
             // hours move back 12.
-            if (this.TimeOfDay.Hours <= 12)
+            if (this.TimeOfDay.Hours < 12)
             {
                 var nextTimeSpan = TimeSpan.FromHours(12 + this.TimeOfDay.Hours);
                 this.TimeOfDay = nextTimeSpan.Add(TimeSpan.FromMinutes(this.TimeOfDay.Minutes));
@@ -266,8 +264,8 @@ namespace Ralleza.Windows
             }
 
             // The period comes from the text currently shown and must exactly match "PM". For
-            // example, 3 with "PM" becomes 15.
-            int inputHourFixed = this.PeriodInput?.Text == "PM" ? inputHour + 12 : inputHour;
+            // example, 3 with "PM" becomes 15, 12 with "PM" noon and 12 with "AM" midnight.
+            int inputHourFixed = inputHour % 12 + (this.PeriodInput?.Text == "PM" ? 12 : 0);
             var inputFixedHourTimeSpan = TimeSpan.FromHours(inputHourFixed);
             this.TimeOfDay = inputFixedHourTimeSpan.Add(TimeSpan.FromMinutes(this.TimeOfDay.Minutes));
             this.SetInputsText();
@@ -317,8 +315,8 @@ namespace Ralleza.Windows
                 return;
             }
 
-            // Hour 0 always takes this branch, whatever period was typed.
-            if ((hasAm && this.TimeOfDay.Hours > 12) || this.TimeOfDay.Hours == 0)
+            // Noon and later switch to AM; midnight and the morning switch to PM below.
+            if (hasAm && this.TimeOfDay.Hours >= 12)
             {
                 this.PeriodPrev();
                 this.SetInputsText();

@@ -45,9 +45,6 @@ namespace Ralleza.Windows
             if( !( src as UserAvatar is { } avatar ) )
                 return;
 
-            // Writing the new value back is a no-op for the dependency property and does not raise
-            // this callback again.
-            avatar.UserName = (string)e.NewValue;
             avatar.Refresh( );
         }
 
@@ -56,7 +53,6 @@ namespace Ralleza.Windows
             if( !( src as UserAvatar is { } avatar ) )
                 return;
 
-            avatar.AvatarUrl = (string)e.NewValue;
             avatar.Refresh( );
         }
 
@@ -107,6 +103,15 @@ namespace Ralleza.Windows
             bmp.CacheOption = BitmapCacheOption.OnLoad;
             bmp.CreateOptions = BitmapCreateOptions.IgnoreColorProfile | BitmapCreateOptions.IgnoreImageCache;
             bmp.UriSource = new Uri( AvatarUrl, UriKind.RelativeOrAbsolute );
+            // A failed download empties the cache entry, so the URL is tried again next time, and
+            // the initials are shown instead.
+            var url = AvatarUrl;
+            bmp.DownloadFailed += ( _, __ ) =>
+            {
+                AvatarsCache.Add( url, null );
+                if( AvatarWithPictureBackground.ImageSource == bmp )
+                    SetUserNameAvatar( );
+            };
             bmp.EndInit( );
 
             // The bitmap is cached before it has finished downloading; later avatars with this URL

@@ -3,7 +3,9 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Ralleza.Windows.Core.Services;
+using Ralleza.Windows.Resourses.locales;
 using Ralleza.Windows.ViewModels;
+using Serilog;
 
 namespace Ralleza.Windows
 {
@@ -69,8 +71,17 @@ namespace Ralleza.Windows
                 return isTrackingTime;
             }).ContinueWith(t =>
             {
-                // If the background work threw, Result rethrows it as an AggregateException, and
-                // no break window opens.
+                // If the background work threw, the error is shown, no break window opens and a
+                // break can be picked again.
+                if (t.IsFaulted)
+                {
+                    Log.Error(t.Exception, "Failed to save the tracked time before the break");
+                    this._vm.IsEnabled = true;
+                    this.ImgLoading.Spin = false;
+                    MessageBox.Show(Locale.SomethingWentWrong);
+                    return;
+                }
+
                 var isTrackingTime = t.Result;
                 var breakWindow = new BreakWindow(selectedUserBreak, isTrackingTime)
                 {

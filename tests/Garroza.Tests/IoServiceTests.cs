@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Security.Policy;
 using System.Threading.Tasks;
 using Ralleza.Data.Events.Desktop;
 using Ralleza.Windows.ApiModels;
@@ -108,17 +110,40 @@ namespace Garroza.Tests
         }
 
         [Fact]
-        public void SecureSevice_saves_and_loads_the_login()
+        public void SecureSevice_saves_the_login_encrypted_and_loads_it_and_a_plain_one_saved_before()
         {
-            SecureSevice.SafeSave(new SecureSevice.LoginModel { Login = "user@example.com", TokenV2 = "token", Remember = true });
+            SecureSevice.SafeSave(new SecureSevice.LoginModel { Login = "user@example.com", Password = "Passw0rd!", TokenV2 = "token", Remember = true });
 
+            Assert.DoesNotContain("Passw0rd!", ReadLoginFile());
             var loaded = SecureSevice.SafeLoad();
             Assert.Equal("user@example.com", loaded.Login);
+            Assert.Equal("Passw0rd!", loaded.Password);
             Assert.Equal("token", loaded.TokenV2);
             Assert.True(loaded.Remember);
 
+            using (var store = LoginStore())
+            using (var writer = new StreamWriter(new IsolatedStorageFileStream(LoginFile, FileMode.Create, store)))
+                writer.WriteLine("{\"Login\":\"old@example.com\",\"Password\":\"Old\",\"Remember\":true}");
+            Assert.Equal("Old", SecureSevice.SafeLoad().Password);
+
             SecureSevice.SafeSave(null);
             Assert.Null(SecureSevice.SafeLoad());
+        }
+
+        private static readonly string LoginFile = "ApiData412131" + ConfigurationManager.AppSettings["NamePrefix"];
+
+        /// <summary>
+        /// SecureSevice's store: the program's assembly is its identity, not this one.
+        /// </summary>
+        private static IsolatedStorageFile LoginStore() =>
+            IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly,
+                AppDomain.CurrentDomain.Evidence, typeof(Url), typeof(SecureSevice).Assembly.Evidence, typeof(Url));
+
+        private static string ReadLoginFile()
+        {
+            using (var store = LoginStore())
+            using (var reader = new StreamReader(new IsolatedStorageFileStream(LoginFile, FileMode.Open, store)))
+                return reader.ReadToEnd();
         }
 
         [Fact]

@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
 using Ralleza.Windows.ApiModels;
 using Ralleza.Windows.Core.Services;
+using Ralleza.Windows.Models;
+using Ralleza.Windows.Resourses.locales;
+using Ralleza.Windows.ViewModels;
 using Xunit;
 
 namespace Garroza.Tests
@@ -43,6 +47,36 @@ namespace Garroza.Tests
             Assert.Equal(
                 "\"Member\",\"Timezone\",\"Date\",\"Total hours\"\r\n" +
                 "\"Bob\",\"UTC\",\"2026-02-01 - 2026-02-28\",\"75.75\"\r\n", csv);
+        }
+
+        [Fact]
+        public void Report_windows_open_with_two_projects_of_the_same_name_listed_once_and_offer_twelve_months()
+        {
+            var saved = ProjectService.Get();
+            var first = Guid.NewGuid();
+            ProjectService.Save(new ProjectsInfoModel { Projects = new List<ProjectDailyItem>
+            {
+                new ProjectDailyItem { Id = first, Name = "Site" },
+                new ProjectDailyItem { Id = Guid.NewGuid(), Name = "Site" },
+            } });
+            try
+            {
+                var monthly = new MonthlyProWindowViewModel();
+                var summary = new SummaryReportWindowViewModel();
+
+                Assert.Equal(new[] { Locale.Options_All, "Site" }, monthly.ProjectNames);
+                Assert.Equal(first, monthly.GetProjectIdByName("Site"));
+                Assert.Equal(12, monthly.Months.Count);
+                Assert.Equal(new[] { Locale.Options_All, "Site" }, summary.ProjectNames);
+                Assert.Equal(first, summary.GetProjectIdByName("Site"));
+            }
+            finally
+            {
+                if (saved != null)
+                    ProjectService.Save(saved);
+                else
+                    ProjectService.Delete();
+            }
         }
     }
 }

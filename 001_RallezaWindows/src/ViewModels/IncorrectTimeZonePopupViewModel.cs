@@ -110,9 +110,12 @@ namespace Ralleza.Windows.ViewModels
 
                 Log.Information("Change timezone succeeded. Refresh projects");
                 await MainWindow.SelfRef.RefreshProjectsAndSettings(true, null, default);
+                // The refresh puts a new popup model in place of this one.
+                _updateTimeTimer.Stop();
             } catch (Exception ex)
             {
                 Log.Error(ex, "Change time zone failed");
+                new ChangeTimeZoneErrorMessageBox { WindowStartupLocation = WindowStartupLocation.CenterOwner, Owner = MainWindow.SelfRef }.Show();
             }
             finally
             {
@@ -129,8 +132,8 @@ namespace Ralleza.Windows.ViewModels
                 var settings = Core.Services.SettingsService.Get();
                 settings.SnoozeIncorrectTimeZoneWarning = true;
                 Core.Services.SettingsService.Save(settings);
-                // The timer is stopped only here, so closing the popup another way leaves it
-                // ticking.
+                // The timer is stopped here and after a successful change; closing the popup
+                // another way leaves it ticking for the next open.
                 _updateTimeTimer.Stop();
                 MainWindow.SelfRef.ViewModel.UserTimeZoneIsCorrect = true;
             }

@@ -45,9 +45,9 @@ namespace Ralleza.Windows.ViewModels
                 Id = Guid.Empty
             });
             
-            // Projects are looked up by name, so two projects with the same name, or one named
-            // like the "All" entry, make ToDictionary throw.
-            _projectMap = projects.ToDictionary(x => x.Name, x => x.Id);
+            // Projects are looked up by name, so of two projects with the same name, or one named
+            // like the "All" entry, only the first is listed.
+            _projectMap = projects.GroupBy(x => x.Name).ToDictionary(x => x.Key, x => x.First().Id);
             ProjectNames = new ObservableCollection<string>(_projectMap.Keys);
             // Month numbers are 1-based: the first name maps to 1.
             _monthNameMap = monthNames.Select((x, i) => new KeyValuePair<string, int>(x, i + 1)).ToDictionary(x => x.Key, x => x.Value);

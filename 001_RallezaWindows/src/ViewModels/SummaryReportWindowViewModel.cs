@@ -39,9 +39,9 @@ namespace Ralleza.Windows.ViewModels
             });
 
 
-            // ToDictionary throws if two projects share a name or a project is named like the
-            // localized "All" entry.
-            _projectMap = projects.ToDictionary(x => x.Name, x => x.Id);
+            // Only the first of two projects that share a name, or of a project named like the
+            // localized "All" entry and that entry, is listed.
+            _projectMap = projects.GroupBy(x => x.Name).ToDictionary(x => x.Key, x => x.First().Id);
 
             ProjectNames = new ObservableCollection<string>(_projectMap.Keys);
             DisplayOptionsNames = new ObservableCollection<string>(_displayOptionMap.Keys);

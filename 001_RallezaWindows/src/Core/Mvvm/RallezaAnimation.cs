@@ -133,7 +133,7 @@ namespace Ralleza.Windows.Core.Mvvm
 
             var animation = new DoubleAnimationUsingKeyFrames
             {
-                Duration = new Duration(duration + (delay ?? TimeSpan.Zero)),
+                Duration = new Duration(duration),
                 BeginTime = delay ?? TimeSpan.Zero,
                 KeyFrames = new DoubleKeyFrameCollection
                 {
@@ -179,7 +179,7 @@ namespace Ralleza.Windows.Core.Mvvm
 
             var animation = new DoubleAnimation
             {
-                Duration = new Duration(duration + (delay ?? TimeSpan.Zero)),
+                Duration = new Duration(duration),
                 BeginTime = delay ?? TimeSpan.Zero,
                 From = 1,
                 To = 0,

@@ -6,6 +6,8 @@ using System.Configuration;
 using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace Ralleza.Windows.Core.Services
 {
@@ -37,19 +39,16 @@ namespace Ralleza.Windows.Core.Services
             {
                 // Store scoped to the user, domain and assembly, so other users and other
                 // assemblies cannot open this file.
-                IsolatedStorageFile store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly, null, null);
-
+                using (IsolatedStorageFile store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly, null, null))
                 // FileMode.Create truncates the file, so saving null leaves it empty and SafeLoad
                 // then returns null.
-                var write = new StreamWriter(new IsolatedStorageFileStream(_filePath, FileMode.Create, store));
+                using (var write = new StreamWriter(new IsolatedStorageFileStream(_filePath, FileMode.Create, store)))
+                {
+                    if (lgn != null)
+                        write.WriteLine(Protect(JsonConvert.SerializeObject(lgn)));
 
-                if (lgn != null)
-                    write.WriteLine(JsonConvert.SerializeObject(lgn));
-
-                write.Flush();
-                write.Close();
-                store.Dispose();
-                store.Close();
+                    write.Flush();
+                }
             }
             catch (Exception ex)
             {
@@ -84,7 +83,7 @@ namespace Ralleza.Windows.Core.Services
                 var line = result.FirstOrDefault();
 
                 // An empty file has no lines and gives null, not an empty model.
-                return line != null ? JsonConvert.DeserializeObject<LoginModel>(line) : null;
+                return line != null ? JsonConvert.DeserializeObject<LoginModel>(Unprotect(line)) : null;
             }
             catch (Exception ex)
             {
@@ -117,6 +116,19 @@ namespace Ralleza.Windows.Core.Services
                 }
             }
         }
+
+        /// <summary>
+        /// The login line is encrypted for the current Windows user (DPAPI), so the password and
+        /// the token cannot be read from the file.
+        /// </summary>
+        private static string Protect(string line) =>
+            Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(line), null, DataProtectionScope.CurrentUser));
+
+        /// <summary>
+        /// A line saved before encryption is plain JSON and is read as it is.
+        /// </summary>
+        private static string Unprotect(string line) =>
+            line.StartsWith("{") ? line : Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(line), null, DataProtectionScope.CurrentUser));
 
         #endregion Safe store/get
 
