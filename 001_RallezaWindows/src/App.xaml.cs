@@ -423,19 +423,21 @@ namespace Ralleza.Windows
             }
 
             var dataPtr = IntPtr.Zero;
+            var textPtr = IntPtr.Zero;
             try
             {
                 var copyData = new CopyData();
                 copyData.DwData = (IntPtr)394432;
                 // The byte count includes the terminating null, so "/sync" gives 5 + 1 = 6 bytes.
                 copyData.CbData = (IntPtr)(command.Length + 1);
-                copyData.LpData = Marshal.StringToHGlobalAnsi(command);
+                textPtr = Marshal.StringToHGlobalAnsi(command);
+                copyData.LpData = textPtr;
 
                 dataPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(copyData));
 
                 Marshal.StructureToPtr(copyData, dataPtr, false);
                 // SendMessage returns only after the receiver has handled the message, so the
-                // struct buffer can be freed afterwards.
+                // struct and text buffers can be freed afterwards.
                 WinApiService.SendMessage(window, WinApiService.WM_COPYDATA, IntPtr.Zero, dataPtr);
             }
             catch (Exception ex)
@@ -447,6 +449,11 @@ namespace Ralleza.Windows
                 if (dataPtr != IntPtr.Zero)
                 {
                     Marshal.FreeCoTaskMem(dataPtr);
+                }
+
+                if (textPtr != IntPtr.Zero)
+                {
+                    Marshal.FreeHGlobal(textPtr);
                 }
             }
         }

@@ -178,7 +178,7 @@ namespace Ralleza.Windows
                         // thread.
                         Dispatcher.Invoke(() =>
                         {
-                            _vm.SelectedProject.Notes.Add(newNoteViewModel);
+                            selectedProject.Notes.Add(newNoteViewModel);
                         });
 
                         note = newNoteViewModel;

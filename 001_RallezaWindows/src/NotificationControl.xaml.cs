@@ -24,6 +24,7 @@ namespace Ralleza.Windows
 
             ButtonsGrid.MouseEnter += ShowPopupWithButtonsIfNeeded;
             ButtonsGrid.MouseLeave += CheckIfShouldHidePopupAndHide;
+            ButtonsPopup.MouseEnter += (_, __) => SetActiveBackgroundColor();
         }
 
         /// <summary>
@@ -83,8 +84,7 @@ namespace Ralleza.Windows
             ButtonsPopup.IsOpen = true;
             ShowButtonsAnimated();
 
-            // These handlers are added each time the popup opens.
-            ButtonsPopup.MouseEnter += (_, __) => SetActiveBackgroundColor();
+            // Added each time the popup opens and removed when it hides.
             ButtonsPopup.MouseLeave += HidePopupImmediately;
         }
 
@@ -116,7 +116,7 @@ namespace Ralleza.Windows
                     SetDefaultBackgroundColor();
                     // Reached only when the pointer left the grid and, after the 400 ms wait, is
                     // over neither the grid nor the popup.
-                    ButtonsPopup.MouseLeave -= CheckIfShouldHidePopupAndHide;
+                    ButtonsPopup.MouseLeave -= HidePopupImmediately;
                 },
                     TaskScheduler.FromCurrentSynchronizationContext());
         }

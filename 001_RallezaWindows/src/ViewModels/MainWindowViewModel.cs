@@ -174,12 +174,10 @@ namespace Ralleza.Windows.ViewModels
             if (SelectedProject != null)
             {
                 SelectedProject.DurationView = TextService.GetProjectTimeLabel(TimeSpan.FromSeconds(SelectedProject.DurationWithOutCurrentPeriod));
-                // The += copies the invocation list PropertyChanged has at this moment. Handlers
-                // added to this view model later are not forwarded from the project.
-                SelectedProject.PropertyChanged += PropertyChanged;
-                // The same snapshot rule applies here: only the SelectProjectChanged handlers
-                // present now are attached to this Notes collection.
-                SelectedProject.Notes.CollectionChanged += SelectProjectChanged;
+                // Forwarded to the handlers this view model has when the change happens, so views
+                // that subscribe later hear it too.
+                SelectedProject.PropertyChanged += (s, e) => PropertyChanged?.Invoke(s, e);
+                SelectedProject.Notes.CollectionChanged += (s, e) => SelectProjectChanged?.Invoke(s, e);
             }
 
             // The saved task is matched by InternalId, not Id, because every placeholder note has
@@ -466,9 +464,14 @@ namespace Ralleza.Windows.ViewModels
             get { return _lastScreenShot; }
             set
             {
-                // A null or empty value is ignored, so the previous image and path stay in place.
+                // A null or empty value clears the image and the path.
                 if (string.IsNullOrEmpty(value))
+                {
+                    MainWindow.SelfRef.ImageLastScreen.Source = null;
+                    _lastScreenShot = value;
+                    OnPropertyChanged();
                     return;
+                }
                 try
                 {
                     var bitmapImage = new BitmapImage();
@@ -650,7 +653,7 @@ namespace Ralleza.Windows.ViewModels
         {
             // Computed on each read with no change notification, so bindings see updates only when
             // something refreshes them.
-            get => UserBreaks.Count > 0;
+            get => UserBreaks?.Count > 0;
         }
 
         public ObservableCollection<UserBreakApiModel> UserBreaks { get; set; }

@@ -26,9 +26,8 @@ namespace Ralleza.Windows.ViewModels
                 new System.DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute - (now.Minute%10),
                     0);
             // Start is ten minutes before the rounded time, so 14:30 gives 14:20 to 14:30. Just
-            // after midnight, at 00:05, the start becomes a negative TimeSpan of minus ten
-            // minutes, which is not moved to the previous day.
-            TimeStart = dateTime.TimeOfDay.Add(TimeSpan.FromMinutes(-10));
+            // after midnight, at 00:05, the start stays at 00:00 of the same day.
+            TimeStart = dateTime.TimeOfDay >= TimeSpan.FromMinutes(10) ? dateTime.TimeOfDay.Add(TimeSpan.FromMinutes(-10)) : TimeSpan.Zero;
             TimeEnd = dateTime.TimeOfDay;
             Date = dateTime.Date;
                 

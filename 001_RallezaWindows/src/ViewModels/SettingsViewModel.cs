@@ -65,7 +65,7 @@ namespace Ralleza.Windows.ViewModels
             Themes = new ObservableCollection<string>(new string[] { lightThemeString, darkThemeString });
             string currentLang = string.Empty;
 
-            // An unknown code leaves currentLang empty, and the first save then writes an empty
+            // An unknown code leaves currentLang empty, and every save then writes an empty
             // language code.
             switch (settings.Language)
             {
@@ -105,6 +105,9 @@ namespace Ralleza.Windows.ViewModels
             }
 
             Languages = new ObservableCollection<string>(languages);
+            // The stored language and opacity are in place before the first save below.
+            _language = currentLang;
+            _widgetOpacity = settings.WidgetOpacityValue;
 
             // Only the Allowed permission offers the user defaults; any other value is a locked
             // limit.
@@ -134,8 +137,6 @@ namespace Ralleza.Windows.ViewModels
             AutoRunAndTrack = SettingsService.GetAutoRunAndTrack();
 
             IsAdministrator = settings.IsAdministrator;
-            // Language is set after the notification and autorun fields, so the saves made up to
-            // here write an empty language code.
             Language = currentLang;
             MinimizeToTray = settings.MinimizeToTray;
             // Keeping idle time by default is turned off whenever idle time is not allowed,
@@ -156,8 +157,6 @@ namespace Ralleza.Windows.ViewModels
             }
 
             WidgetOpacityValues = new ObservableCollection<int>(_widgetOpacityValues);
-            // Assigned last, so every save made while building uses opacity 0 until now; that only
-            // matters when AddOpacityToMinimizedWindow is on.
             WidgetOpacityValue = settings.WidgetOpacityValue;
         }
 

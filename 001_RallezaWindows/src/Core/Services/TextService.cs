@@ -126,7 +126,7 @@ namespace Ralleza.Windows.Core.Services
                 return $"{pref} {difference.TotalMinutes:##} {Locale.Main_Minutes} {Locale.Main_Ago}";
             }
 
-            if (difference.TotalSeconds >= 3)
+            if (difference.TotalSeconds >= 1.5)
                 return $"{pref} {difference.TotalSeconds:##} {Locale.Main_Seconds} {Locale.Main_Ago}";
 
             return $"{pref} {difference.TotalSeconds:##} {Locale.Main_Second} {Locale.Main_Ago}";

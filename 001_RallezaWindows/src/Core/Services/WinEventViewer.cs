@@ -18,7 +18,7 @@ namespace Ralleza.Windows.Core.Services
         {
             try
             {
-                var eventLog = new EventLog("Application");
+                using var eventLog = new EventLog("Application");
                 return eventLog
                     .Entries.Cast<EventLogEntry>()
                     .Where(x => x.EntryType == EventLogEntryType.FailureAudit || x.EntryType == EventLogEntryType.Error)
