@@ -17,6 +17,7 @@ using System.Windows.Shell;
 using Serilog.Sinks.File;
 using Ralleza.Windows.Enums;
 using Microsoft.ApplicationInsights.Extensibility;
+using Ralleza.Data.Events;
 using Ralleza.Data.Events.Desktop;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -299,7 +300,7 @@ namespace Ralleza.Windows
         
         private void Application_Exit(object sender, ExitEventArgs e)
         {
-            EventService.Instance.SaveEvent("app-off", new ApplicationClosed { Version = $"win_{DeploymentService.GetPublishedVersion()}" });
+            EventService.Instance.SaveEvent(RallezaEventTypes.ApplicationClosed, new ApplicationClosed { Version = $"win_{DeploymentService.GetPublishedVersion()}" });
             Log.Information("Application Exit");
             SettingsService.RemoveStorageInfo();
             // The flush comes last so the exit log line and earlier messages are still delivered.

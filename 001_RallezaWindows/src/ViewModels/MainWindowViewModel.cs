@@ -86,7 +86,7 @@ namespace Ralleza.Windows.ViewModels
             Time = TextService.GetTotalTimeLabel(TimeSpan.FromSeconds(projTimeSeconds));
             WeeklyTime = TextService.GetWeeklyProjectTimeLabel(TimeSpan.FromSeconds(projWTimeSeconds));
             Email = settins?.UserEmail;
-            Online = (int)App.ConnectionStatus == 0 ? Resourses.locales.Locale.Main_Online : Resourses.locales.Locale.Main_Offline;
+            Online = App.ConnectionStatus == Enums.ConnectionStatus.Online ? Resourses.locales.Locale.Main_Online : Resourses.locales.Locale.Main_Offline;
 
             // Raw totals in seconds, paid breaks included, kept next to the formatted Time and
             // WeeklyTime labels.

@@ -58,10 +58,10 @@ namespace Ralleza.Windows.ViewModels
             List<string> languages = new List<string>() { "Русский", "English", "Italiano", "Deutsch", "Français", "Espanol", "中文（简体）", "日本人", "한국어", "हिन्दी", "Português" };
             // Reads the app's current theme so the picker opens on it; setting SelectedTheme also
             // applies it again through OnThemeChanged.
-            string lightTheme = ViewModelLocator.Instance.ApplicationViewModel.IsDarkTheme ? "dark" : "light";
+            string currentTheme = ViewModelLocator.Instance.ApplicationViewModel.IsDarkTheme ? ApplicationViewModel.DarkThemeName : ApplicationViewModel.LightThemeName;
             string lightThemeString = Locale.Theme_Light;
             string darkThemeString = Locale.Theme_Dark;
-            SelectedTheme = lightTheme.Equals("dark") ? darkThemeString : lightThemeString;
+            SelectedTheme = currentTheme.Equals(ApplicationViewModel.DarkThemeName) ? darkThemeString : lightThemeString;
             Themes = new ObservableCollection<string>(new string[] { lightThemeString, darkThemeString });
             string currentLang = string.Empty;
 
@@ -509,11 +509,10 @@ namespace Ralleza.Windows.ViewModels
 
         private void OnThemeChanged()
         {
-            var lightTheme = Locale.Theme_Light;
             var darkTheme = Locale.Theme_Dark;
             // Compared with the localized string, so anything that isn't the dark label, null
             // included, counts as light.
-            string theme = string.Equals(this.SelectedTheme, darkTheme) ? "dark" : "light";
+            string theme = string.Equals(this.SelectedTheme, darkTheme) ? ApplicationViewModel.DarkThemeName : ApplicationViewModel.LightThemeName;
             ViewModelLocator.Instance.ApplicationViewModel.SetTheme(theme);
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("SelectedTheme"));
         }
