@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 namespace Ralleza.Windows.Core.Services
 {
     /// <summary>
-    /// The members of EventService that read App; this file joins the build together with App.
+    /// The members of EventService that read App.
     /// </summary>
     public partial class EventService
     {

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 namespace Ralleza.Windows.Core.Services
 {
     /// <summary>
-    /// The members of IoService that read App; this file joins the build together with App.
+    /// The members of IoService that read App.
     /// </summary>
     /// <remarks>Not inlined, so that where App can't load (the tests under Mono) only these calls fail.</remarks>
     public static partial class IoService

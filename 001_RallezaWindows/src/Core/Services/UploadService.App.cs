@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 namespace Ralleza.Windows.Core.Services
 {
     /// <summary>
-    /// The members of UploadService that read App; this file joins the build together with App.
+    /// The members of UploadService that read App.
     /// </summary>
     public static partial class UploadService
     {
