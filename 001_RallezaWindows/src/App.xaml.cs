@@ -80,16 +80,16 @@ namespace Ralleza.Windows
                     .WriteTo.Http("https://logs-api.example/api/Logs", queueLimitBytes: null, logEventsInBatchLimit: 1000, restrictedToMinimumLevel: LogEventLevel.Warning)
                     .CreateLogger();
 
-                var administration = settings.IsAdministrator;
+                var shouldRunAsAdmin = settings.IsAdministrator;
                 var isAdmin = WinApiService.IsRunAsAdministrator();
 
                 // When settings require elevation and the process lacks it,
                 // TryGetAdministratorRight relaunches elevated and shuts this copy down. In builds
                 // without DEVELOP or RELEASE the call is compiled out and this copy continues
                 // unelevated.
-                if (administration && !isAdmin)
+                if (shouldRunAsAdmin && !isAdmin)
                 {
-                    Log.Information("Should run as admin: {ShouldRunAsAdmin}; is admin: {IsAdmin}", administration, isAdmin);
+                    Log.Information("Should run as admin: {ShouldRunAsAdmin}; is admin: {IsAdmin}", shouldRunAsAdmin, isAdmin);
                     TryGetAdministratorRight();
                 }
 
@@ -275,9 +275,9 @@ namespace Ralleza.Windows
                 // The "runas" verb with shell execute raises the UAC prompt; if it is declined,
                 // Process.Start throws and the catch logs it. Either way, finally shuts this copy
                 // down.
-                var ss = Process.Start(new ProcessStartInfo(appPath) { UseShellExecute = true, Verb = "runas"});
+                var startedProcess = Process.Start(new ProcessStartInfo(appPath) { UseShellExecute = true, Verb = "runas"});
 
-                Log.Information("TryGetAdministratorRight. Started process: {Id} {Name}", ss?.Id, ss?.ProcessName);
+                Log.Information("TryGetAdministratorRight. Started process: {Id} {Name}", startedProcess?.Id, startedProcess?.ProcessName);
             }
             catch (Exception ex)
             {
@@ -322,9 +322,9 @@ namespace Ralleza.Windows
                 }
                 
                 return updateAvailable;
-            }).ContinueWith(async a =>
+            }).ContinueWith(async updateTask =>
             {
-                if (a.Result && MessageBox.Show(Locale.Error_UpdateSuccess, Locale.Error_UpdateTitle, MessageBoxButton.OK) == MessageBoxResult.OK)
+                if (updateTask.Result && MessageBox.Show(Locale.Error_UpdateSuccess, Locale.Error_UpdateTitle, MessageBoxButton.OK) == MessageBoxResult.OK)
                 {
                     Log.Information("Application should be restarted");
 
@@ -353,7 +353,7 @@ namespace Ralleza.Windows
         /// </summary>
         private JumpList GetJumpList()
         {
-            var jumpList = new JumpList
+            return new JumpList
             {
                 JumpItems =
                 {
@@ -408,7 +408,6 @@ namespace Ralleza.Windows
                     }
                 }
             };
-            return jumpList;
         }
 
         private static void SendCommandToOtherInstance(string command)

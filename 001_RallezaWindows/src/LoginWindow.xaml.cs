@@ -125,7 +125,7 @@ namespace Ralleza.Windows
                 // never gets an empty one.
                 if (!string.IsNullOrEmpty(login))
                 {
-                    fields.Add("email", WebUtility.UrlEncode($"{login}"));
+                    fields.Add("email", WebUtility.UrlEncode(login));
                 }
 
                 // Builds {baseUrl}/{language}/home/support?subject=…&email=…; a trailing slash in
@@ -173,8 +173,7 @@ namespace Ralleza.Windows
         {
             try
             {
-                WindowInteropHelper helper = new WindowInteropHelper(this);
-                RallezaHelper.DragMove(helper.Handle);
+                RallezaHelper.DragMove(new WindowInteropHelper(this).Handle);
             }
             catch (Exception ex)
             {
@@ -221,14 +220,14 @@ namespace Ralleza.Windows
                                         loginModel.ExpiresDateV2.HasValue &&
                                         loginModel.ExpiresDateV2.Value > App.Clock.UtcNow;
 
-                bool loginWithDateError = !string.IsNullOrEmpty(loginModel.TokenV2) &&
+                bool loginExpiredByDate = !string.IsNullOrEmpty(loginModel.TokenV2) &&
                                           loginModel.ExpiresDateV2.HasValue &&
                                           loginModel.ExpiresDateV2.Value <= App.Clock.UtcNow;
 
                 // An expired token is still tried when the API cannot be reached, so the app can
                 // open without the server. With the server reachable, an expired token leads to a
                 // fresh token request instead.
-                if (loginValidByDate || (loginWithDateError && !testApiResult.Item1))
+                if (loginValidByDate || (loginExpiredByDate && !testApiResult.Item1))
                 {
                     Hide();
 
@@ -287,7 +286,7 @@ namespace Ralleza.Windows
                     var token = tokenResult?.Item2;
                     if (token == null)
                     {
-                        AddErrorMessageFromResource(Locale.Login_Invalid_login_or_password);
+                        AddErrorMessage(Locale.Login_Invalid_login_or_password);
                         return;
                     }
 
@@ -330,7 +329,7 @@ namespace Ralleza.Windows
             {
                 if (string.IsNullOrEmpty(login) || string.IsNullOrEmpty(pswd))
                 {
-                    AddErrorMessageFromResource(Locale.Login_Login_or_password_is_empty);
+                    AddErrorMessage(Locale.Login_Login_or_password_is_empty);
                     return;
                 }
 
@@ -338,7 +337,7 @@ namespace Ralleza.Windows
                 if (!testConnectionResult.Item1)
                 {
                     AlertService.SendLoginAlert(login, testConnectionResult.Item2);
-                    AddErrorMessageFromResource(Locale.Login_Cannot_connect_to_the_server);
+                    AddErrorMessage(Locale.Login_Cannot_connect_to_the_server);
                     return;
                 }
                 string idSrvPath = testConnectionResult.Item2;
@@ -352,27 +351,27 @@ namespace Ralleza.Windows
                 switch (tokenResultCode)
                 {
                     case TokenResultCode.IncorrectPassword:
-                        AddErrorMessageFromResource(Locale.Login_Invalid_login_or_password);
+                        AddErrorMessage(Locale.Login_Invalid_login_or_password);
                         return;
 
                     case TokenResultCode.UserIsDeleted:
-                        AddErrorMessageFromResource(Locale.Login_UserIsDeleted);
+                        AddErrorMessage(Locale.Login_UserIsDeleted);
                         return;
 
                     case TokenResultCode.UserIsNotMemberOfAnyCompany:
-                        AddErrorMessageFromResource(Locale.Login_JoinCompanyRequestWaitingForApproval);
+                        AddErrorMessage(Locale.Login_JoinCompanyRequestWaitingForApproval);
                         return;
 
                     case TokenResultCode.UserCantTrackTime:
-                        AddErrorMessageFromResource(Locale.Login_UserCantTrackTime);
+                        AddErrorMessage(Locale.Login_UserCantTrackTime);
                         return;
 
                     case TokenResultCode.CompanyHold:
-                        AddErrorMessageFromResource(Locale.Your_subscription_is_on_hold);
+                        AddErrorMessage(Locale.Your_subscription_is_on_hold);
                         return;
 
                     case TokenResultCode.Unknown:
-                        AddErrorMessageFromResource(Locale.Login_Cannot_connect_to_the_server);
+                        AddErrorMessage(Locale.Login_Cannot_connect_to_the_server);
                         return;
                 }
 
@@ -384,22 +383,20 @@ namespace Ralleza.Windows
                             {
                                 IoService.CreateDir();
 
-                                SecureSevice.LoginModel responseAlreadLogin =
+                                SecureSevice.LoginModel storedLogin =
                                     SecureSevice.SafeLoad();
 
                                 // Signing in as a different user wipes local data left by the
                                 // previous one; the same user keeps it.
-                                if (responseAlreadLogin?.Login != null)
+                                if (storedLogin?.Login != null)
                                 {
-                                    if (responseAlreadLogin.Login != login)
+                                    if (storedLogin.Login != login)
                                     {
                                         IoService.ClearData();
                                     }
                                 }
 
-                                DateTime time = App.Clock.UtcNow;
-
-                                var expireDate = time.AddSeconds(token.ExpiresIn);
+                                var expireDate = App.Clock.UtcNow.AddSeconds(token.ExpiresIn);
 
                                 SecureSevice.LoginModel newModel = new SecureSevice.LoginModel
                                 {
@@ -425,9 +422,9 @@ namespace Ralleza.Windows
 
                             // Item2 is the error text when the probe fails, so the configured path is
                             // used then, as on auto sign-in.
-                            var serverSettings = await WebService.TestInternalApiConnection();
+                            var testApiResult = await WebService.TestInternalApiConnection();
 
-                            LoginComplete(token, serverSettings.Item1 ? serverSettings.Item2 : ConfigurationManager.AppSettings["InternalApiPath"]);
+                            LoginComplete(token, testApiResult.Item1 ? testApiResult.Item2 : ConfigurationManager.AppSettings["InternalApiPath"]);
                             break;
                         }
 
@@ -449,19 +446,19 @@ namespace Ralleza.Windows
         /// the user's name and email, then opens the main window. Any failure shows this window
         /// again.
         /// </summary>
-        private void LoginComplete(Token result, string internalApiPath)
+        private void LoginComplete(Token token, string internalApiPath)
         {
             try
             {
                 Hide();
 
                 // Throwing lands in the catch below, which shows this window again.
-                if (string.IsNullOrEmpty(result?.AccessToken))
+                if (string.IsNullOrEmpty(token?.AccessToken))
                 {
                     throw new NullReferenceException("AccessToken");
                 }
 
-                WebService webClient = new WebService(result.AccessToken, internalApiPath);
+                WebService webClient = new WebService(token.AccessToken, internalApiPath);
 
                 App.WebService = webClient;
 
@@ -494,16 +491,16 @@ namespace Ralleza.Windows
                 }
 
                 // Uses defaults when nothing has been saved yet.
-                var s = SettingsService.Get() ?? SettingsService.Default;
+                var settings = SettingsService.Get() ?? SettingsService.Default;
                 
-                s.SasUri = null;
-                s.SasUriV2 = null;
-                s.SasUriExparedDate = null;
-                s.StorageInfo = null;
-                s.UserEmail = userInfo?.UserName;
-                s.UserName = userInfo?.FullName;
+                settings.SasUri = null;
+                settings.SasUriV2 = null;
+                settings.SasUriExparedDate = null;
+                settings.StorageInfo = null;
+                settings.UserEmail = userInfo?.UserName;
+                settings.UserName = userInfo?.FullName;
                 
-                SettingsService.Save(s);
+                SettingsService.Save(settings);
 
                 // Here the main window is shown before this one closes, the reverse of the
                 // stored-token path.
@@ -533,11 +530,11 @@ namespace Ralleza.Windows
         }
 
         /// <summary>
-        /// Shows the given text as is; no resource lookup happens here despite the name.
+        /// Shows the given text as is.
         /// </summary>
-        private void AddErrorMessageFromResource(string resourceName)
+        private void AddErrorMessage(string message)
         {
-            LbLoginEror.Text = resourceName;
+            LbLoginEror.Text = message;
             LbLoginEror.Visibility = Visibility.Visible;
         }
     }

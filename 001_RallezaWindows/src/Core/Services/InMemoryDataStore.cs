@@ -102,8 +102,6 @@ namespace Ralleza.Windows.Core.Services
                 }
 
                 var url = urlInfo.FullUrl;
-                var title = urlInfo.Title;
-                var browser = urlInfo.Browser;
                 var key = FormatKey(date, url);
 
                 if (_urls.ContainsKey(key))
@@ -114,11 +112,11 @@ namespace Ralleza.Windows.Core.Services
                 {
                     _urls.Add(key, new UrlInfo
                     {
-                        Browser = browser,
+                        Browser = urlInfo.Browser,
                         Date = date,
                         Duration = duration,
                         FullUrl = url,
-                        Title = title,
+                        Title = urlInfo.Title,
                     });
                 }
             }

@@ -21,7 +21,7 @@ namespace Ralleza.Windows.Core.Services
         /// <summary>
         /// File name in isolated storage. Different NamePrefix values keep separate login files.
         /// </summary>
-        private static readonly string _filePath = "ApiData412131" + ConfigurationManager.AppSettings["NamePrefix"];
+        private static readonly string _fileName = "ApiData412131" + ConfigurationManager.AppSettings["NamePrefix"];
 
         #endregion Private fields
 
@@ -30,8 +30,8 @@ namespace Ralleza.Windows.Core.Services
         /// <summary>
         /// Saves login model to the local storage safely
         /// </summary>
-        /// <param name="lgn">aboveobject</param>
-        public static void SafeSave(LoginModel lgn)
+        /// <param name="loginModel">The login to keep; null leaves the file empty.</param>
+        public static void SafeSave(LoginModel loginModel)
         {
             IoService.CkeckFreeSpace();
 
@@ -42,12 +42,12 @@ namespace Ralleza.Windows.Core.Services
                 using (IsolatedStorageFile store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly, null, null))
                 // FileMode.Create truncates the file, so saving null leaves it empty and SafeLoad
                 // then returns null.
-                using (var write = new StreamWriter(new IsolatedStorageFileStream(_filePath, FileMode.Create, store)))
+                using (var writer = new StreamWriter(new IsolatedStorageFileStream(_fileName, FileMode.Create, store)))
                 {
-                    if (lgn != null)
-                        write.WriteLine(Protect(JsonConvert.SerializeObject(lgn)));
+                    if (loginModel != null)
+                        writer.WriteLine(Protect(JsonConvert.SerializeObject(loginModel)));
 
-                    write.Flush();
+                    writer.Flush();
                 }
             }
             catch (Exception ex)
@@ -62,25 +62,25 @@ namespace Ralleza.Windows.Core.Services
         /// <returns></returns>
         public static LoginModel SafeLoad()
         {
-            var result = new List<string>();
+            var lines = new List<string>();
             try
             {
                 IsolatedStorageFile store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly, null, null);
 
                 // OpenOrCreate lets the first run read an empty file instead of throwing.
-                using (StreamReader sTreader = new StreamReader(new IsolatedStorageFileStream(_filePath, FileMode.OpenOrCreate, store)))
+                using (StreamReader reader = new StreamReader(new IsolatedStorageFileStream(_fileName, FileMode.OpenOrCreate, store)))
                 {
-                    while (!sTreader.EndOfStream)
-                        result.Add(sTreader.ReadLine());
+                    while (!reader.EndOfStream)
+                        lines.Add(reader.ReadLine());
 
-                    sTreader.Dispose();
-                    sTreader.Close();
+                    reader.Dispose();
+                    reader.Close();
                 }
                 store.Dispose();
                 store.Close();
 
 
-                var line = result.FirstOrDefault();
+                var line = lines.FirstOrDefault();
 
                 // An empty file has no lines and gives null, not an empty model.
                 return line != null ? JsonConvert.DeserializeObject<LoginModel>(Unprotect(line)) : null;
@@ -106,7 +106,7 @@ namespace Ralleza.Windows.Core.Services
                     IsolatedStorageFile store = IsolatedStorageFile.GetStore(IsolatedStorageScope.User | IsolatedStorageScope.Domain | IsolatedStorageScope.Assembly, null, null);
                     // DeleteFile throws when the file is missing, so that case uses up both
                     // attempts and logs two warnings.
-                    store.DeleteFile(_filePath);
+                    store.DeleteFile(_fileName);
                     retry = 0;
                 }
                 catch (Exception ex)

@@ -38,11 +38,7 @@ namespace Ralleza.Windows.Core.Services
         /// <returns></returns>
         public static string GetProjectTimeLabel(int hours, int minutes)
         {
-            var culture = Thread.CurrentThread.CurrentUICulture;
-            var h = $"{Locale.Main_h}";
-            var m = $"{Locale.Main_m}";
-
-            return $"{hours:00}{h} {minutes:00}{m}";
+            return $"{hours:00}{Locale.Main_h} {minutes:00}{Locale.Main_m}";
         }
 
         /// <summary>

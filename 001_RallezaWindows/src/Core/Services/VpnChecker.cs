@@ -29,7 +29,7 @@ namespace Ralleza.Windows.Core.Services
                 if (!NetworkInterface.GetIsNetworkAvailable())
                 {
                     vpns = null;
-                    return false;;
+                    return false;
                 }
 
                 var vpnList = new List<string>();
