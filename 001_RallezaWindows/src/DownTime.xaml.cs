@@ -36,9 +36,7 @@ namespace Ralleza.Windows
             // starts with idle time marked for removal.
             CheckBoxRemove.IsChecked = !(settingsInfoModel.IdleTimePermition != null && settingsInfoModel.IdleTimePermition == Ralleza.Windows.Enums.IdleTimePermitionType.Allowed) || !settingsInfoModel.KeepIdleTimeByDefault;
             // The message starts at 00:00:00.
-            string strMessage = string.Format(Locale.DownTime_Youve_been_idle_for, TimeSpan.Zero.ToString(@"hh\:mm\:ss"));
-
-            MessageLabel.Text = strMessage;
+            MessageLabel.Text = string.Format(Locale.DownTime_Youve_been_idle_for, TimeSpan.Zero.ToString(@"hh\:mm\:ss"));
         }
 
         /// <summary>
@@ -82,7 +80,7 @@ namespace Ralleza.Windows
                     // period are known. Otherwise only the interval start is moved to now.
                     if (MainWindow.SelfRef.BackGround.DateDowntime != null && MainWindow.SelfRef.BackGround.CurrentPeriodId != null)
                     {
-                        //Сбрасываем локальный дауntown
+                        //Сбрасываем локальный даунтайм
                         var startDowntime = MainWindow.SelfRef.BackGround.DateDowntime;
                         // The downtime start is kept in startDowntime and passed explicitly to
                         // Save and Stop, so clearing the field here does not lose it.
@@ -143,11 +141,10 @@ namespace Ralleza.Windows
                 Log.Fatal(ex, "unhandled exception");
             }
 
-            //Установка текущего времени с учетом дауntown
-            var currentTime = App.Clock.UtcNow;
+            //Установка текущего времени с учетом даунтайма
             // The downtime state is reset again here because the try block may have failed before
             // it got to this point.
-            MainWindow.SelfRef.BackGround.LastActiveTime = currentTime;
+            MainWindow.SelfRef.BackGround.LastActiveTime = App.Clock.UtcNow;
 
             MainWindow.SelfRef.BackGround.DateDowntime = null;
             MainWindow.SelfRef.BackGround.IsLocalTimeDiffDowntime = false;
@@ -207,9 +204,8 @@ namespace Ralleza.Windows
                 RefreshClock();
             }
 
-            //Установка текущего времени с учетом дауntown
-            var currentTime = App.Clock.UtcNow;
-            MainWindow.SelfRef.BackGround.LastActiveTime = currentTime;
+            //Установка текущего времени с учетом даунтайма
+            MainWindow.SelfRef.BackGround.LastActiveTime = App.Clock.UtcNow;
 
             MainWindow.SelfRef.BackGround.DateDowntime = null;
             MainWindow.SelfRef.BackGround.IsLocalTimeDiffDowntime = false;

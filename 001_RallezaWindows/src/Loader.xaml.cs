@@ -66,10 +66,10 @@ namespace Ralleza.Windows
                 for (var i = 0; i < 13; i++)
                 {
                     var opacity = 1.0 / 12.0 * (12 - (i + j) % 12);
-                    var percent = KeyTime.FromPercent(1.0 / 12 * i);
+                    var keyTime = KeyTime.FromPercent(1.0 / 12 * i);
                     opacityAnimation.KeyFrames.Add(new LinearDoubleKeyFrame
                     {
-                        KeyTime = percent,
+                        KeyTime = keyTime,
                         Value = opacity
                     });
                 }

@@ -64,16 +64,12 @@ namespace Ralleza.Windows
 			using (var saveFileDialog = new SaveFileDialog())
 			{
 				saveFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-				string reportPrefix = this.GetReportPrefix();
 				// Gives names such as "Out_of_limit_time_<MM-dd-yyyy>.csv", using today's date.
-				saveFileDialog.FileName = $"{reportPrefix}_{DateTime.Today.ToString("MM-dd-yyyy")}.csv";
+				saveFileDialog.FileName = $"{GetReportPrefix()}_{DateTime.Today.ToString("MM-dd-yyyy")}.csv";
 				saveFileDialog.DefaultExt = ".csv";
 				if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 				{
-					var pathToSave = saveFileDialog.FileName;
-					var csvFile = _service.ToCsv(response);
-
-					System.IO.File.WriteAllText(pathToSave, csvFile);
+					System.IO.File.WriteAllText(saveFileDialog.FileName, _service.ToCsv(response));
 				}
 			}
 		}
@@ -83,15 +79,15 @@ namespace Ralleza.Windows
 			var projectsIds = new List<Guid>();		
 			// The ListBox lives inside the ComboBox template, so it is found through that template
 			// with ProjectsSelect as its templated parent.
-			var SelectedProjectListFox = (ListBox)ProjectsSelect.Template.FindName("lstBox", ProjectsSelect);
-			var SelectedProjectList = SelectedProjectListFox.SelectedItems;
-			if (SelectedProjectList == null)
+			var projectsListBox = (ListBox)ProjectsSelect.Template.FindName("lstBox", ProjectsSelect);
+			var selectedItems = projectsListBox.SelectedItems;
+			if (selectedItems == null)
 				return projectsIds;
 
-			if (SelectedProjectList.Count == 0)
+			if (selectedItems.Count == 0)
 				return projectsIds;
 
-			foreach (var item in SelectedProjectList)
+			foreach (var item in selectedItems)
 			{
 				// Names that resolve to Guid.Empty are skipped, so a selection holding only
 				// Locale.Options_All sends an empty list.
@@ -105,8 +101,8 @@ namespace Ralleza.Windows
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{
-			var SelectedProjectListFox = (ListBox)ProjectsSelect.Template.FindName("lstBox", ProjectsSelect);
-			SelectedProjectListFox.SelectedItems.Add(Locale.Options_All);
+			var projectsListBox = (ListBox)ProjectsSelect.Template.FindName("lstBox", ProjectsSelect);
+			projectsListBox.SelectedItems.Add(Locale.Options_All);
 		}
 
 		private void BtnClose_OnClick(object sender, RoutedEventArgs e)
@@ -130,12 +126,12 @@ namespace Ralleza.Windows
 		private void ProjectsSelect_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			var allString = Locale.Options_All;
-			var SelectedProjectListFox = (ListBox)ProjectsSelect.Template.FindName("lstBox", ProjectsSelect);
-			var selectedProjects = SelectedProjectListFox.SelectedItems;
-			var SelectedProjectList = selectedProjects.Cast<string>().ToList();
+			var projectsListBox = (ListBox)ProjectsSelect.Template.FindName("lstBox", ProjectsSelect);
+			var selectedProjects = projectsListBox.SelectedItems;
+			var selectedNames = selectedProjects.Cast<string>().ToList();
 			// Deselecting the last entry reselects Locale.Options_All, so the selection is not
 			// left empty.
-			if (!SelectedProjectList.Any())
+			if (!selectedNames.Any())
 			{
 				selectedProjects.Add(allString);
 				return;
@@ -148,14 +144,14 @@ namespace Ralleza.Windows
 
 				// An added name with no project id clears every other entry. A real project added
 				// while Locale.Options_All is selected clears the rest, Options_All included.
-				var isNewAdded = _viewModel.GetProjectIdByName(addedName) == Guid.Empty;
-				var isAllSelected = isNewAdded && SelectedProjectList.Any(x => x != addedName);
-				var isOtherSelected = !isNewAdded && SelectedProjectList.Any(x => x == allString);
-				if (isAllSelected || isOtherSelected)
+				var isAllAdded = _viewModel.GetProjectIdByName(addedName) == Guid.Empty;
+				var isAllAddedToOthers = isAllAdded && selectedNames.Any(x => x != addedName);
+				var isProjectAddedToAll = !isAllAdded && selectedNames.Any(x => x == allString);
+				if (isAllAddedToOthers || isProjectAddedToAll)
 				{
 					// Each Remove raises this handler again. The return stops the loop over
 					// AddedItems once the selection has changed.
-					SelectedProjectList.Where(x => x != addedName).ToList().ForEach(x => selectedProjects.Remove(x));
+					selectedNames.Where(x => x != addedName).ToList().ForEach(x => selectedProjects.Remove(x));
 					return;
 				}
 			}

@@ -164,7 +164,6 @@ namespace Ralleza.Windows
 
             buttonsToShow.Add(BtnUnsubscribe);
 
-            var duration = AnimationDurationMS;
             for (int it = 0; it < buttonsToShow.Count; it++)
             {
                 // Each button starts 90 ms after the one before, so with three buttons the last
@@ -173,7 +172,7 @@ namespace Ralleza.Windows
                 var animation = new RallezaAnimation(buttonsToShow[it]);
                 animation
                     .ZoomInBouncedCentered(
-                        TimeSpan.FromMilliseconds(duration),
+                        TimeSpan.FromMilliseconds(AnimationDurationMS),
                         TimeSpan.FromMilliseconds(delay))
                     .Start();
             }
@@ -194,13 +193,12 @@ namespace Ralleza.Windows
 
             buttonsToHide.Add(BtnUnsubscribe);
 
-            var duration = AnimationDurationMS;
             // Every button shrinks at once, with no per-button delay.
             for (int i = 0; i < buttonsToHide.Count; i++)
             {
                 var animation = new RallezaAnimation(buttonsToHide[i]);
                 animation
-                    .ZoomOutLinearCentered(TimeSpan.FromMilliseconds(duration))
+                    .ZoomOutLinearCentered(TimeSpan.FromMilliseconds(AnimationDurationMS))
                     .Start();
             }
         }

@@ -26,9 +26,7 @@ namespace Ralleza.Windows
         {
             InitializeComponent();
 
-            var model = SettingsService.Get();
-
-            this.DataContext = new SettingsViewModel(model);
+            this.DataContext = new SettingsViewModel(SettingsService.Get());
         }
 
         /// <summary>

@@ -18,8 +18,7 @@ namespace Ralleza.Windows
         {
             InitializeComponent();
 
-            var lastChanges = SettingsComparer.Instance.LastChanges;
-            DataContext = new SettingsUpdateWindowViewModel(lastChanges);
+            DataContext = new SettingsUpdateWindowViewModel(SettingsComparer.Instance.LastChanges);
         }
 
         private void BtnClose_Click(object sender, RoutedEventArgs e)

@@ -70,34 +70,31 @@ namespace Ralleza.Windows
 				saveFileDialog.DefaultExt = ".csv";
 				if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 				{
-					var pathToSave = saveFileDialog.FileName;
-					var csvFile = _service.ToCsv(response);
-
-					System.IO.File.WriteAllText(pathToSave, csvFile);
+					System.IO.File.WriteAllText(saveFileDialog.FileName, _service.ToCsv(response));
 				}
 			}
 		}
 
 		private void Window_Loaded(object sender, RoutedEventArgs e)
 		{
-			var SelectedProjectListFox = (ListBox)ProjectsSelect.Template.FindName("lstBox", ProjectsSelect);
+			var projectsListBox = (ListBox)ProjectsSelect.Template.FindName("lstBox", ProjectsSelect);
 			// Starts with Locale.Options_All selected. This runs on Loaded, after the template
 			// holding lstBox has been applied.
-			SelectedProjectListFox.SelectedItems.Add(Locale.Options_All);
+			projectsListBox.SelectedItems.Add(Locale.Options_All);
 		}
 
 		private List<Guid> GetSelectedProjectIds()
 		{
 			var projectsIds = new List<Guid>();
-			var SelectedProjectListFox = (ListBox)ProjectsSelect.Template.FindName("lstBox", ProjectsSelect);
-			var SelectedProjectList = SelectedProjectListFox.SelectedItems;
-			if (SelectedProjectList == null)
+			var projectsListBox = (ListBox)ProjectsSelect.Template.FindName("lstBox", ProjectsSelect);
+			var selectedItems = projectsListBox.SelectedItems;
+			if (selectedItems == null)
 				return projectsIds;
 
-			if (SelectedProjectList.Count == 0)
+			if (selectedItems.Count == 0)
 				return projectsIds;
 
-			foreach (var item in SelectedProjectList)
+			foreach (var item in selectedItems)
 			{
 				var id = _viewModel.GetProjectIdByName(item as string);
 				// Names that resolve to Guid.Empty are skipped, so selecting only
@@ -116,15 +113,15 @@ namespace Ralleza.Windows
 		private List<string> GetSelectedDisplayOptions()
 		{
 			var options = new List<string>();
-			var SelectedOptionListFox = (ListBox)DisplayOptionsSelect.Template.FindName("lstBox", DisplayOptionsSelect);
-            var SelectedOptionList = SelectedOptionListFox.SelectedItems;
-            if (SelectedOptionList == null)
+			var optionsListBox = (ListBox)DisplayOptionsSelect.Template.FindName("lstBox", DisplayOptionsSelect);
+            var selectedItems = optionsListBox.SelectedItems;
+            if (selectedItems == null)
 				return options;
 
-			if (SelectedOptionList.Count == 0)
+			if (selectedItems.Count == 0)
 				return options;
 
-			foreach (var item in SelectedOptionList)
+			foreach (var item in selectedItems)
 			{
 				var option = _viewModel.GetDisplayOptionByName(item as string);
 				if (!string.IsNullOrEmpty(option))
@@ -142,10 +139,10 @@ namespace Ralleza.Windows
 		private void ProjectsSelect_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
 			var allString = Locale.Options_All;
-			var SelectedProjectListFox = (ListBox)ProjectsSelect.Template.FindName("lstBox", ProjectsSelect);
-			var selectedProjects = (SelectedProjectListFox).SelectedItems;
-			var SelectedProjectList = selectedProjects.Cast<string>().ToList();
-			if (!SelectedProjectList.Any())
+			var projectsListBox = (ListBox)ProjectsSelect.Template.FindName("lstBox", ProjectsSelect);
+			var selectedProjects = projectsListBox.SelectedItems;
+			var selectedNames = selectedProjects.Cast<string>().ToList();
+			if (!selectedNames.Any())
 			{
 				selectedProjects.Add(allString);
 				return;
@@ -159,12 +156,12 @@ namespace Ralleza.Windows
 				// An added name with no project id clears every other entry. A real project added
 				// while Locale.Options_All is selected clears the rest. Removals raise this
 				// handler again, hence the returns.
-				var isNewAdded = _viewModel.GetProjectIdByName(addedName) == Guid.Empty;
-				var isAllSelected = isNewAdded && SelectedProjectList.Any(x => x != addedName);
-				var isOtherSelected = !isNewAdded && SelectedProjectList.Any(x => x == allString);
-				if (isAllSelected || isOtherSelected)
+				var isAllAdded = _viewModel.GetProjectIdByName(addedName) == Guid.Empty;
+				var isAllAddedToOthers = isAllAdded && selectedNames.Any(x => x != addedName);
+				var isProjectAddedToAll = !isAllAdded && selectedNames.Any(x => x == allString);
+				if (isAllAddedToOthers || isProjectAddedToAll)
 				{
-					SelectedProjectList.Where(x => x != addedName).ToList().ForEach(x => selectedProjects.Remove(x));
+					selectedNames.Where(x => x != addedName).ToList().ForEach(x => selectedProjects.Remove(x));
 					return;
 				}
 			}

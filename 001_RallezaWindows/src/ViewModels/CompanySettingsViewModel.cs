@@ -22,12 +22,12 @@ namespace Ralleza.Windows.ViewModels
             SettingsInfoModel settings = Core.Services.SettingsService.Get();
 
             var props = settings.GetType().GetProperties().Where(x => ShouldDisplaySetting(x, settings));
-            var object2StringMap = props.ToDictionary(
+            var settingValues = props.ToDictionary(
                 x => x.Name,
                 x => x.GetValue(settings));
            
             // Order alphabetically by key, notification settings last
-            var formattedSettings = CreateFormattedListForSettings(object2StringMap);
+            var formattedSettings = CreateFormattedListForSettings(settingValues);
             formattedSettings = formattedSettings.OrderBy(x => x.Key);
             // OrderBy is stable, so this second sort keeps the alphabetical order and only moves
             // the two notification rows to the end, since false sorts before true.

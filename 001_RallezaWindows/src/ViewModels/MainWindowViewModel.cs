@@ -406,14 +406,14 @@ namespace Ralleza.Windows.ViewModels
 
                 // The typed text is escaped, so characters such as '.' or '(' match literally, and
                 // the match ignores case.
-                var regexEnding = new Regex(Regex.Escape(search), RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                var searchRegex = new Regex(Regex.Escape(search), RegexOptions.IgnoreCase | RegexOptions.Compiled);
                 // The markers wrap the typed text, not the matched casing. Searching "bug" in "Fix
                 // Bug" gives "Fix |~S~|bug|~E~|".
                 string customizedReplacement = "|~S~|" + search + "|~E~|";
 
                 foreach (var n in SelectedProject.Notes)
                 {
-                    if (!regexEnding.Match(n.Message).Success)
+                    if (!searchRegex.Match(n.Message).Success)
                     {
                         if (n.IsHighLighted)
                         {
@@ -426,7 +426,7 @@ namespace Ralleza.Windows.ViewModels
                     }
                     else
                     {
-                        var formattedMessage = regexEnding.Replace(n.Message, customizedReplacement);
+                        var formattedMessage = searchRegex.Replace(n.Message, customizedReplacement);
                         n.IsVisable = true;
                         n.IsHighLighted = true;
                         n.MessageHighLighted = formattedMessage;
@@ -574,9 +574,7 @@ namespace Ralleza.Windows.ViewModels
 
             // The label is built from the screenshot date relative to the current UTC time from
             // App.Clock.
-            string text = TextService.GetLastScreenLabelText(lastScreenShotDate, App.Clock.UtcNow);
-
-            LastScreenshotLabel = text;
+            LastScreenshotLabel = TextService.GetLastScreenLabelText(lastScreenShotDate, App.Clock.UtcNow);
         }
 
         public ImageSource AvatarImagePath

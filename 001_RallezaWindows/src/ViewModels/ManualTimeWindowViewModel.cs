@@ -61,7 +61,7 @@ namespace Ralleza.Windows.ViewModels
             // The sort ignores letter case; a project with a null name throws here.
             foreach (var project in projectsInfo.Projects.OrderBy(x => x.Name.ToLower()))
             {
-                var p = new ProjectViewModel
+                var projectItem = new ProjectViewModel
                 {
                     Id = project.Id,
                     Name = TextService.CutString(project.Name, 34),
@@ -70,7 +70,7 @@ namespace Ralleza.Windows.ViewModels
                     Billable = project.Billable,
                     Notes = new ObservableCollection<NoteViewModel>()
                 };
-                Projects.Add(p);
+                Projects.Add(projectItem);
 
                 // The "add new" entry is recognised by its empty InternalId, which the
                 // SelectedNote setter turns into add-new mode. Each project gets its own instance.
@@ -92,7 +92,7 @@ namespace Ralleza.Windows.ViewModels
                 // the user can pick something other than "add new".
                 if (project.Notes == null || !project.Notes.Any())
                 {
-                    var n = new NoteViewModel
+                    var defaultNote = new NoteViewModel
                     {
                         Id = 0,
                         Message = defaultNoteMessageText,
@@ -105,7 +105,7 @@ namespace Ralleza.Windows.ViewModels
                         DateLastActive = App.Clock.UtcNow,
                         IsVisable = true
                     };
-                    p.Notes = new ObservableCollection<NoteViewModel> {addNewNote, n};
+                    projectItem.Notes = new ObservableCollection<NoteViewModel> {addNewNote, defaultNote};
                 }
                 else
                 {
@@ -140,7 +140,7 @@ namespace Ralleza.Windows.ViewModels
                     // the list.
                     notes.Insert(0, addNewNote);
 
-                    p.Notes = new ObservableCollection<NoteViewModel>(notes);
+                    projectItem.Notes = new ObservableCollection<NoteViewModel>(notes);
                 }
             }
 

@@ -38,9 +38,9 @@ namespace Ralleza.Windows.ViewModels
             var breakSettings = GetSettings();
 
             // UsedDuration is in seconds; e.g. breaks with 600 and 900 give a 25-minute total.
-            var totalUsedTimeLabel = TimeSpan.FromSeconds(breakSettings.Sum(x => x.UsedDuration));
+            var totalUsedTime = TimeSpan.FromSeconds(breakSettings.Sum(x => x.UsedDuration));
 
-            TotalUsedTime = GetTotalTimeLabelWithLabels(totalUsedTimeLabel);
+            TotalUsedTime = GetTotalTimeLabelWithLabels(totalUsedTime);
 
             // Available breaks first (true sorts above false when descending), then alphabetically
             // within each group.

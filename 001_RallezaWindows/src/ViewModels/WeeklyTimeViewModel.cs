@@ -47,13 +47,13 @@ namespace Ralleza.Windows.ViewModels
         /// </summary>
         public async Task Load()
         {
-            var m = await App.WebService.GetWeeklyPeriods();
+            var weeklyPeriods = await App.WebService.GetWeeklyPeriods();
 
-            var ordered = m.DailyItems.OrderBy(x => x.DateUtc);
+            var ordered = weeklyPeriods.DailyItems.OrderBy(x => x.DateUtc);
 
-            // m.Timezone must be a Windows time zone id; an unknown id throws before any item is
+            // weeklyPeriods.Timezone must be a Windows time zone id; an unknown id throws before any item is
             // built.
-            var timezoneInfo = TimeZoneInfo.FindSystemTimeZoneById(m.Timezone);
+            var timezoneInfo = TimeZoneInfo.FindSystemTimeZoneById(weeklyPeriods.Timezone);
 
             double weeklySeconds = 0;
 
@@ -75,18 +75,17 @@ namespace Ralleza.Windows.ViewModels
 
                 weeklySeconds += durationSeconds;
 
-                var todayAmount = Core.Services.TextService.GetProjectTimeLabel(TimeSpan.FromSeconds(durationSeconds));
+                var durationLabel = Core.Services.TextService.GetProjectTimeLabel(TimeSpan.FromSeconds(durationSeconds));
                 Items.Add(new WeeklyTimeItemViewModel
                 {
                     Date = date.Date,
                     IsCurrentDay = dailyItem.IsCurrentDay,
                     DateStr = date.ToShortDateString(),
-                    DurationStr = todayAmount
+                    DurationStr = durationLabel
                 });
             }
 
-            var totalDuration = TimeSpan.FromSeconds(weeklySeconds);
-            TotalDurationStr = TextService.GetWeeklyProjectTimeLabel(totalDuration);
+            TotalDurationStr = TextService.GetWeeklyProjectTimeLabel(TimeSpan.FromSeconds(weeklySeconds));
 
             // Loaded is set last so the view switches from loading only after Items and the total
             // are in place.
