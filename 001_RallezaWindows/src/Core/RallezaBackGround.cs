@@ -673,7 +673,7 @@ namespace Ralleza.Windows.Core
             if (!isIdle)
             {
                 var store = InMemoryDataStore.Instance;
-                DateTime? minute = final ? (DateTime?)null : now;
+                DateTime? minute = final ? null : now;
                 chunk.AppTime = store.GetAppTimeList(minute);
                 store.ClearAppsList(minute);
                 chunk.Urls = store.GetUrlList(minute);

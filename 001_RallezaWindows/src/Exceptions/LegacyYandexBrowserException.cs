@@ -17,11 +17,11 @@ namespace Ralleza.Windows.Exceptions
     /// </summary>
     public class GarrozaAuthException : Exception
     {
+        public GarrozaAuthException(string message) : base(message) {}
+
         /// <summary>
         /// Raised when authentication fails; the inner exception carries the cause.
         /// </summary>
-        public GarrozaAuthException(string message) : base(message) {}
-
         public GarrozaAuthException(string message, Exception innerException) : base(message, innerException) {}
     }
 }
